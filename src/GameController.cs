@@ -866,7 +866,7 @@ public class GameController : MonoBehaviour {
         screenShakeYValue = yValue;
     }
 
-    public void cameraCenterChange(bool centered)
+    public void cameraCenterChange(bool centered = true)
     {
         if (centered != cameraCentered)
         {

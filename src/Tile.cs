@@ -16,7 +16,8 @@ public class Tile {
     JUMP_PAD = (1 << 8),
     CONVEYOR = (1 << 9),
     PLATFORM_ELEMENT = (1 << 10),
-    END_GAME = (1 << 11)
+    END_GAME = (1 << 11),
+    EMPTY = (1 << 12)
   };
 
   public int gridX;

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class OverlayText : MonoBehaviour 
+{
+	public void setNumber(string number)
+	{
+	}
+}

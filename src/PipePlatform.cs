@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class PipePlatform : Platform 
+{
+	public SteamGenerator steamGenerator;
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class SimpleAnim : MonoBehaviour 
+{
+	public void setup(string animName)
+	{
+	}
+}
