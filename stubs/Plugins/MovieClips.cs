@@ -7,17 +7,18 @@ namespace GAF.Core
     public class GAFMovieClip : MonoBehaviour
     {
         public bool isLoaded;
-        protected bool playing;
-        public bool isPlaying() { return playing; }
-        public void play() { playing = true; EngineLoop.output("clip: " + name + " plays"); }
+        public bool isPlaying() { return false; }
     }
 
-    public class GAFBakedMovieClip : GAFMovieClip
+    public class GAFBakedMovieClip : MonoBehaviour
     {
+        public bool isLoaded = true;
         public int frameCount = 1;
         int frame;
+        bool playing;
 
-        void Awake() { isLoaded = true; }
+        public bool isPlaying() { return playing; }
+        public void play() { playing = true; EngineLoop.output("clip: " + name + " plays"); }
 
         void Update()
         {

@@ -59,6 +59,13 @@ namespace UnityEngine
             return null;
         }
 
+        public bool OverlapPoint(Vector2 point)
+        {
+            Vector2 min, max;
+            Box(out min, out max);
+            return point.x >= min.x && point.x <= max.x && point.y >= min.y && point.y <= max.y;
+        }
+
         /// <summary>The collider's world box: min and max corners.</summary>
         internal abstract void Box(out Vector2 min, out Vector2 max);
 
