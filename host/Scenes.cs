@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using static Parts;
 
@@ -24,6 +25,7 @@ static class Scenes
         Physics2D.gravity = new Vector2(0, -600);
         Time.fixedDeltaTime = 0.02f;
         Register();
+        GameServices.storeProducts = new Dictionary<string, string>() { { "coins_tier_1", "USD0.99" }, { "coins_tier_2", "USD1.99" }, { "coins_tier_3", "USD3.99" } };
         EngineLoop.Build(() =>
         {
             Add<GlobalSettings>(Obj("GlobalSettings"), g =>
