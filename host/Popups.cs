@@ -14,12 +14,27 @@ static class Popups
         return go;
     }
 
+    /// <summary>The dark overlay behind a popup, covering the screen.</summary>
+    static SpriteRenderer Dim(GameObject popup)
+    {
+        GameObject go = Art(popup.name + " dim", popup, 0, 0, 1);
+        go.transform.localScale = new Vector3(40, 80, 1);
+        return go.GetComponent<SpriteRenderer>();
+    }
+
     public static Settings Settings(GameObject camera)
     {
         GameObject go = Window("settings", camera);
         Settings s = go.AddComponent<Settings>();
+        s.overlay = Dim(go);
+        s.musicButton = Button("music switch", go, -50, 40);
+        s.sfxButton = Button("sound switch", go, 50, 40);
+        s.clearDataButton = Button("clear data", go, 0, -40, 120, 40);
+        s.switchOnSprite = new Sprite("switch on", 40, 40);
+        s.switchOffSprite = new Sprite("switch off", 40, 40);
         GameObject clear = Window("clear data popup", camera);
         s.clearDataPopup = clear.AddComponent<ClearDataPopup>();
+        s.clearDataPopup.overlay = Dim(clear);
         s.clearDataPopup.yesButton = Button("clear data yes", clear, -50, 0);
         s.clearDataPopup.noButton = Button("clear data no", clear, 50, 0);
         return s;
@@ -28,25 +43,45 @@ static class Popups
     public static OutOfLivesPopup OutOfLives(GameObject camera)
     {
         GameObject go = Window("out of lives popup", camera);
-        return go.AddComponent<OutOfLivesPopup>();
+        OutOfLivesPopup o = go.AddComponent<OutOfLivesPopup>();
+        o.overlay = Dim(go);
+        o.refillButton = Button("refill lives", go, 0, -40, 120, 40);
+        o.closeButton = Button("out of lives close", go, -110, 110);
+        o.costText = Text("refill cost", go, 0, -80);
+        return o;
     }
 
     public static StorePopup Store(GameObject camera)
     {
         GameObject go = Window("store popup", camera);
-        return go.AddComponent<StorePopup>();
+        StorePopup s = go.AddComponent<StorePopup>();
+        s.overlay = Dim(go);
+        s.tierButtons = new SimpleButton[3];
+        s.priceTexts = new TextComponent[3];
+        s.quantityTexts = new TextComponent[3];
+        for (int i = 0; i < 3; i++)
+        {
+            s.tierButtons[i] = Button("store tier " + (i + 1), go, 0, 60 - i * 60, 200, 50);
+            s.quantityTexts[i] = Text("store coins " + (i + 1), s.tierButtons[i].gameObject, -50, 0);
+            s.priceTexts[i] = Text("store price " + (i + 1), s.tierButtons[i].gameObject, 50, 0);
+        }
+        s.closeButton = Button("store close", go, 110, 110);
+        return s;
     }
 
     public static PauseMenu Pause(GameObject camera)
     {
         GameObject go = Window("pause menu", camera);
-        return go.AddComponent<PauseMenu>();
+        PauseMenu p = go.AddComponent<PauseMenu>();
+        p.overlay = Dim(go);
+        return p;
     }
 
     public static TryAgainPopup TryAgain(GameObject camera)
     {
         GameObject go = Window("try again popup", camera);
         TryAgainPopup t = go.AddComponent<TryAgainPopup>();
+        t.overlay = Dim(go);
         t.yesButton = Button("try again yes", go, -50, 0);
         t.noButton = Button("try again no", go, 50, 0);
         return t;
@@ -56,6 +91,7 @@ static class Popups
     {
         GameObject go = Window("continue popup", camera);
         ContinuePopup c = go.AddComponent<ContinuePopup>();
+        c.overlay = Dim(go);
         c.payButton = Button("continue pay", go, -60, 0);
         c.watchButton = Button("continue watch", go, 0, 0);
         c.closeButton = Button("continue close", go, 60, 0);
@@ -97,6 +133,23 @@ static class Popups
     /// <summary>The particle pools' owner and what it pools.</summary>
     public static Particles Particles(GameObject go)
     {
-        return go.AddComponent<Particles>();
+        Particles p = go.AddComponent<Particles>();
+        p.streetLightPrefabs = new GameObject[] { StreetLight("street light"), StreetLight("street light shadow") };
+        p.carSprites = Sprites("car", 5, 48, 24);
+        p.smallCrumbleSprites = Sprites("small crumble", 6, 4, 4);
+        p.bigCrumbleSprites = Sprites("big crumble", 7, 8, 8);
+        p.flyerSprites = Sprites("flyer debris", 5, 6, 6);
+        p.characterPropSprites = Sprites("friend debris", 3, 8, 8);
+        return p;
+    }
+
+    /// <summary>A lamp post with its two lights, which StreetLight switches and flickers.</summary>
+    static GameObject StreetLight(string name)
+    {
+        return Prefab(name, go =>
+        {
+            go.AddComponent<SpriteRenderer>().sprite = new Sprite(name, 16, 128);
+            go.AddComponent<StreetLight>().lights = new GameObject[] { Art(name + " light 1", go, -12, 120), Art(name + " light 2", go, 12, 120) };
+        });
     }
 }

@@ -151,7 +151,7 @@ static class Prefabs
         });
     }
 
-    /// <summary>A friend standing on the floor eight (or six) rows below the end platform.</summary>
+    /// <summary>A friend in the cell above the floor eight (or six) rows below the end platform.</summary>
     static PlatformElement Friend(GameObject end, int id, float x, float y, bool left)
     {
         GameObject go = Art("friend " + id, end, x, y);
@@ -172,7 +172,7 @@ static class Prefabs
             go.AddComponent<SpriteRenderer>();
             EndPlatform e = go.AddComponent<EndPlatform>();
             e.isGameEnd = gameEnd;
-            float floor = gameEnd ? -6 * 16 : -8 * 16;
+            float floor = gameEnd ? -5 * 16 : -7 * 16;
             float first = gameEnd ? 96 : 80;
             e.character1 = Friend(go, 1, first, floor, true);
             e.character2 = Friend(go, 2, first + 64, floor, false);
@@ -210,7 +210,7 @@ static class Prefabs
         foreach (string n in new string[] { "rail_break", "city_skape", "falling_railing_left", "falling_railing_left2", "falling_railing_right", "falling_railing_right2", "falling_railing_middle" })
             tiles.Add(Prefab(n, go => go.AddComponent<SpriteRenderer>()));
         foreach (string n in new string[] { "fan", "embedded_machine_1" })
-            tiles.Add(Prefab(n, go => { go.AddComponent<SpriteRenderer>(); go.AddComponent<SimpleAnim>(); }));
+            tiles.Add(Prefab(n, go => { go.AddComponent<SpriteRenderer>(); go.AddComponent<SimpleAnim>().sprites = Sprites(n, 8); }));
         tiles.Add(Walker("walker_dog", PlatformElement.TYPE.WALKER_DEADLY));
         tiles.Add(Element("crate_small_oil", PlatformElement.TYPE.CRATE, 16, 16));
         tiles.Add(Element("lifter", PlatformElement.TYPE.LIFTER, 16, 8));

@@ -36,11 +36,24 @@ static class Scenes
             });
             Obj("SoundManager").AddComponent<SoundManager>();
             Obj("AdsManager").AddComponent<AdsManager>();
-            Kept(Obj("CrossPromotion")).AddComponent<CrossPromotion>();
+            CrossPromotion promotion = Kept(Obj("CrossPromotion", null, 0, 0, -4)).AddComponent<CrossPromotion>();
+            promotion.adUnits = new AdUnit[] { PromotionUnit("promotion 1", promotion.gameObject, -70), PromotionUnit("promotion 2", promotion.gameObject, 70) };
+            promotion.closeButton = Button("promotion close", promotion.gameObject, 120, 180);
             Kept(Obj("InAppPurchaseListener")).AddComponent<InAppPurchaseListener>();
             Kept(Obj("GoogleSignoutListener")).AddComponent<GoogleSignoutListener>();
             Kept(Obj("IcentivizedAdListener")).AddComponent<IcentivizedAdListener>();
         });
+    }
+
+    /// <summary>Where the promoted games and their images are: a setting, an example site by default.</summary>
+    static readonly string promotionSite = System.Environment.GetEnvironmentVariable("PROMOTION_SITE") ?? "http://www.games-studio.example/promotion/";
+
+    static AdUnit PromotionUnit(string name, GameObject parent, float x)
+    {
+        AdUnit unit = Button(name, parent, x, 0, 120, 160).gameObject.AddComponent<AdUnit>();
+        string page = promotionSite + name.Replace(' ', '-');
+        unit.Init(page, page + ".png");
+        return unit;
     }
 
     static GameObject Kept(GameObject go)
@@ -157,9 +170,10 @@ static class Scenes
         g.backgroundDecalSprites = Sprites("decal", 50);
         g.backgroundDecoSprites = Sprites("decoration", 50);
         g.tile_background_pref = Prefab("background tile", go => go.AddComponent<SpriteRenderer>());
-        g.platformNumber_pref = Prefab("platform number", go => Text("number", go));
+        g.platformNumber_pref = EngineLoop.Prefab(() => Text("platform number", null).gameObject);
         g.endScreenMenu_pref = Popups.EndScreen();
         g.overlay = Art("overlay", camera, 0, 100).AddComponent<OverlayText>();
+        g.overlay.text = Text("overlay number", g.overlay.gameObject);
         g.cogButton = Button("cog", camera);
         g.coinCounter = Art("coin counter", camera);
         g.coinText = Text("coins", g.coinCounter, 20);

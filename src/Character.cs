@@ -845,6 +845,7 @@ public class Character : MonoBehaviour {
 	}
 
 	public void cancelNextJump() {
+		body.velocity = Vector2.zero;
     }
 
     private void scaleObject(GameObject go, float sx, float sy, bool inverse=false) {

@@ -18,6 +18,8 @@ public abstract class Stage : IDisposable
         GlobalSettings.instance = null;
         SoundManager.instance = null;
         GameServices.recordingSupported = true;
+        GameServices.signedIn = GameServices.adLoaded = GameServices.videoAdLoaded = false;
+        StorePopup.tierPrices.Clear();
         PlayerPrefs.path = prefsFile;
         EngineLoop.output = printed.Add;
     }

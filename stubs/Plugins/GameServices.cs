@@ -9,9 +9,10 @@ using UnityEngine;
 
 public static class GameServices
 {
-    static bool signedIn;
-    static bool adLoaded;
-    static bool videoAdLoaded;
+    /// <summary>Whether the player is signed in and ads are loaded; tests set them to start afresh.</summary>
+    public static bool signedIn;
+    public static bool adLoaded;
+    public static bool videoAdLoaded;
     public static bool recordingSupported = true;
     /// <summary>The store's products and their prices, as the billing service lists them.</summary>
     public static Dictionary<string, string> storeProducts = new Dictionary<string, string>();

@@ -295,7 +295,7 @@ namespace UnityEngine
     /// <summary>A real HTTP request; the environment's proxy setting applies.</summary>
     public class WWW
     {
-        static readonly HttpClient client = new HttpClient() { Timeout = TimeSpan.FromSeconds(10) };
+        static readonly HttpClient client = new HttpClient(new HttpClientHandler() { Proxy = new CurrentProxy() }) { Timeout = TimeSpan.FromSeconds(10) };
         readonly Task<byte[]> request;
         string failure;
 
@@ -318,5 +318,13 @@ namespace UnityEngine
         public byte[] bytes { get { return isDone ? request.Result : new byte[0]; } }
         public string text { get { return System.Text.Encoding.UTF8.GetString(bytes); } }
         public Texture2D texture { get { Texture2D t = new Texture2D(); t.name = "texture of " + bytes.Length + " bytes"; return t; } }
+
+        /// <summary>The process's proxy as it is at each request: HttpClient.DefaultProxy, the environment's unless set.</summary>
+        class CurrentProxy : System.Net.IWebProxy
+        {
+            public System.Net.ICredentials Credentials { get; set; }
+            public Uri GetProxy(Uri destination) { return HttpClient.DefaultProxy.GetProxy(destination); }
+            public bool IsBypassed(Uri host) { return HttpClient.DefaultProxy.IsBypassed(host); }
+        }
     }
 }
