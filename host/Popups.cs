@@ -107,25 +107,27 @@ static class Popups
         return Prefab("end screen menu", go =>
         {
             EndScreen e = go.AddComponent<EndScreen>();
-            e.playButton = Button("play", go, 0, -60, 120, 40);
-            e.shareButton = Button("share", go, -60, -120);
-            e.achievementButton = Button("achievements", go, 0, -120);
-            e.highscoreButton = Button("leaderboard", go, 60, -120);
-            e.achievementGreyButton = Button("achievements grey", go, 0, -120);
-            e.highscoreGreyButton = Button("leaderboard grey", go, 60, -120);
-            e.levelsButton = Button("levels", go, -60, -180);
-            e.characterButton = Button("characters", go, 60, -180);
-            e.videoRecordingButton = Button("video recording", go, 0, -240);
+            // The camera comes to rest 820 below the menu, and pans 670 up to the character row.
+            GameObject view = Obj("score view", go, 0, -820);
+            e.playButton = Button("play", view, 0, -60, 120, 40);
+            e.shareButton = Button("share", view, -60, -120);
+            e.achievementButton = Button("achievements", view, 0, -120);
+            e.highscoreButton = Button("leaderboard", view, 60, -120);
+            e.achievementGreyButton = Button("achievements grey", view, 0, -120);
+            e.highscoreGreyButton = Button("leaderboard grey", view, 60, -120);
+            e.levelsButton = Button("levels", view, -60, -180);
+            e.characterButton = Button("characters", view, 60, -180);
+            e.videoRecordingButton = Button("video recording", view, 0, -240);
             e.videoRecordingSprites = Sprites("video recording", 2);
             e.levelsButtonNormalSprite = new Sprite("levels normal");
             e.levelsButtonGreenSprite = new Sprite("levels green");
             e.newEffects = new GameObject[] { Art("new character", e.characterButton.gameObject), Art("new level", e.levelsButton.gameObject) };
-            e.scoreText = Text("score", go, 0, 80);
-            e.bestText = Text("best", go, 0, 40);
-            GameObject character = Obj("score character", go, 0, 0);
+            e.scoreText = Text("score", view, 0, 80);
+            e.bestText = Text("best", view, 0, 40);
+            GameObject character = Obj("score character", view, 0, 0);
             e.character = Prefabs.Bouncer(character);
-            Box(Obj("score floor", go, 0, -40), 200, 16);
-            e.characterSelect = Scenes.CharacterSelect(go, 670);
+            Box(Obj("score floor", view, 0, -40), 200, 16);
+            e.characterSelect = Scenes.CharacterSelect(go, -150);
             e.characterSelect.endScreen = e;
         });
     }

@@ -83,7 +83,8 @@ public static class Program
     {
         GameObject go = GameObject.Find(name);
         if (go == null || Camera.main == null) { EngineLoop.output("no active object named " + name); return; }
-        Vector3 p = Camera.main.WorldToScreenPoint(go.transform.position);
+        Collider2D col = go.GetComponent<Collider2D>();
+        Vector3 p = Camera.main.WorldToScreenPoint(col != null ? col.bounds.center : go.transform.position);
         Input.SetTouch(TouchPhase.Began, p);
         EngineLoop.Frame();
         // The release comes in a frame with a fixed step, so scripts that read it there see it.

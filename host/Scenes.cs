@@ -94,8 +94,9 @@ static class Scenes
         LevelSelection l = screen.AddComponent<LevelSelection>();
         l.cogButton = Button("cog", camera);
         l.endlessButton = Button("endless", screen, 0, -150, 120, 40);
-        l.removeAdsButton = Button("remove ads", screen, -40, 0);
-        l.ralnozoButton = Button("more games", screen, 40, 0);
+        l.removeAdsButton = Button("remove ads", screen);
+        l.ralnozoButton = Button("more games", screen);
+        SideBySide(l.removeAdsButton, l.ralnozoButton);
         l.characterButton = Button("characters", screen, 0, 150, 120, 40);
         l.googlePlayButton = Button("google play", camera);
         l.newEffects = new GameObject[] { Art("new character", l.characterButton.gameObject) };
@@ -113,6 +114,13 @@ static class Scenes
         l.storePopup = Popups.Store(camera);
         l.characterSelect = CharacterSelect(screen, 710);
         l.characterSelect.levelSelectScreen = l;
+    }
+
+    /// <summary>The scripts put both bottom buttons at one point; their art hangs left and right of it.</summary>
+    static void SideBySide(SimpleButton left, SimpleButton right)
+    {
+        left.GetComponent<BoxCollider2D>().offset = new Vector2(-25, 20);
+        right.GetComponent<BoxCollider2D>().offset = new Vector2(25, 20);
     }
 
     static GameObject LevelButton(string name)
@@ -181,6 +189,7 @@ static class Scenes
         g.lifeText = Text("lives", g.lifeCounter, 20);
         g.removeAdsButton = Button("remove ads", camera);
         g.ralnozoButton = Button("more games", camera);
+        SideBySide(g.removeAdsButton, g.ralnozoButton);
         g.videoEditButton = Button("video edit", camera);
         g.googlePlayButton = Button("google play", camera);
         g.pauseMenu = Popups.Pause(camera);

@@ -164,11 +164,12 @@ public class ProceduralLevelGenerator
 		
 		if (kind == "pipe")
 		{
-			// A pipe between two metal pieces; landing on it switches the steam above it.
-			level.createObject("metal_tile_left", x, y);
-			level.createObject("pipe", x + 2, y);
+			// A pipe that starts a metal group; landing on it switches the steam above it. A
+			// continue puts the character two cells into the group, clear of the steam.
+			level.createObject("pipe", x, y);
+			level.createObject("metal_tile_middle", x + 2, y);
 			level.createObject("metal_tile_right", x + 4, y);
-			level.createObject("steam_tile_1", x + 2, y + 1);
+			level.createObject("steam_tile_1", x, y + 1);
 			return 6;
 		}
 		
@@ -187,9 +188,9 @@ public class ProceduralLevelGenerator
 	
 	
 	/// <summary>
-	/// Places a run of left, middle and right pieces and returns the cell of the last one.
+	/// Places a run of left, middle and right pieces, or of belt pieces.
 	/// </summary>
-	private static int createRun(LevelController level, string kind, int x, int y, int pieces)
+	private static void createRun(LevelController level, string kind, int x, int y, int pieces)
 	{
 		int step = 2;
 		if (kind.EndsWith("moving_platform")) step = 1;
@@ -206,7 +207,6 @@ public class ProceduralLevelGenerator
 			}
 			level.createObject(name, x + i * step, y);
 		}
-		return x + (pieces - 1) * step;
 	}
 	
 	

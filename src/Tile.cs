@@ -17,7 +17,7 @@ public class Tile {
     CONVEYOR = (1 << 9),
     PLATFORM_ELEMENT = (1 << 10),
     END_GAME = (1 << 11),
-    EMPTY = (1 << 12)
+    EMPTY = UNDEFINED
   };
 
   public int gridX;

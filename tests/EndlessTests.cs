@@ -52,6 +52,8 @@ public class EndlessTests : Stage
             if (i >= 2) Assert.False(g.levels[i - 2].gameObject.activeInHierarchy);
         }
         Assert.Equal(0, c.deadTimer);
+        // Generated levels and hand-made chunks alike.
+        Assert.Contains(g.levels, l => l.WIDTH != 150);
 
         Assert.True(g.currentBackground >= 2);
         Assert.Equal(g.currentBackground + 2, g.backgrounds.Count);
@@ -108,6 +110,13 @@ public class EndlessTests : Stage
         return groups;
     }
 
+    static Tile.TYPE Kinds(Tile group)
+    {
+        Tile.TYPE kinds = 0;
+        for (int x = group.gridX; x < group.gridX + group.groupWidth; x++) kinds |= group.getLevel().grid[x, group.gridY].type;
+        return kinds;
+    }
+
     static bool HasElement(Tile group)
     {
         LevelController l = group.getLevel();
@@ -125,12 +134,12 @@ public class EndlessTests : Stage
         ProceduralLevelGenerator.platformYOffsetFromStart = 0;
 
         List<Tile> easy = Generate(0, 10);
-        Assert.All(easy, t => Assert.True(t.type == Tile.TYPE.NORMAL || t.type == Tile.TYPE.CRUMBLE));
+        Assert.All(easy, t => Assert.True(Kinds(t) == Tile.TYPE.NORMAL || Kinds(t) == Tile.TYPE.CRUMBLE));
         Assert.DoesNotContain(easy, t => t.indexTileGroup - easy.First(f => f.getLevel() == t.getLevel()).indexTileGroup < 5 && HasElement(t));
 
         List<Tile> hard = Generate(40, 20);
         foreach (Tile.TYPE kind in new[] { Tile.TYPE.CRUMBLE, Tile.TYPE.MOVING, Tile.TYPE.FALLING, Tile.TYPE.CONVEYOR, Tile.TYPE.PIPE })
-            Assert.Contains(hard, t => (t.type & kind) != 0 || t.getTilesInGroup().Any(p => (p.type & kind) != 0));
+            Assert.Contains(hard, t => (Kinds(t) & kind) != 0);
         Assert.Contains(hard, HasElement);
         Assert.All(hard, t => Assert.True(t.groupWidth <= 6));
         Assert.Empty(EngineLoop.errors);

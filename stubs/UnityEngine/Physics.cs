@@ -59,6 +59,19 @@ namespace UnityEngine
             return null;
         }
 
+        public Bounds bounds
+        {
+            get
+            {
+                Vector2 min, max;
+                Box(out min, out max);
+                Bounds b = new Bounds();
+                b.center = (min + max) / 2;
+                b.size = max - min;
+                return b;
+            }
+        }
+
         public bool OverlapPoint(Vector2 point)
         {
             Vector2 min, max;

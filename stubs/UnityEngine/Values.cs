@@ -74,6 +74,7 @@ namespace UnityEngine
 
     public struct Bounds
     {
+        public Vector3 center;
         public Vector3 size;
     }
 
