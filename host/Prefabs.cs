@@ -201,7 +201,8 @@ static class Prefabs
         tiles.Add(Platform<PipePlatform>("pipe", 2));
         tiles.Add(Prefab("steam_tile", go =>
         {
-            Box(go, 16, 48, 8, 24, true);
+            // Only the vent scalds: a bounce (about 61 high) clears it, not the whole plume.
+            Box(go, 16, 16, 8, 8, true);
             SteamGenerator s = go.AddComponent<SteamGenerator>();
             s.steam = Art("steam", go, 8, 24);
             s.steamLoopSprites = Sprites("steam loop", 8);

@@ -80,8 +80,9 @@ public class LevelPlayTests : Stage, IDisposable
         // The gap two rows down is the level's lowest row: two 20 px collapses still stay above it.
         Play("", Floor("falling_tile_middle", 0, 6, 4).Append("gap 1 4").ToArray());
         Until(() => Bounces == 2);
-        Until(() => Bounces == 3);
         Assert.Equal(2, Count("sound: sfx/chain"));
+        Assert.Equal(0, Count("sound: sfx/rope_break"));
+        Until(() => Bounces == 3);
         Assert.Equal(1, Count("sound: sfx/rope_break"));
         Frames(60);
         Assert.All(new[] { 0, 2, 4, 6 }, x => Assert.True(Cell(x, 6).transform.localPosition.y < 0));
