@@ -106,29 +106,24 @@ static class Prefabs
 
     public static GameObject Coin()
     {
-        return Prefab("coin", go =>
-        {
-            go.AddComponent<SpriteRenderer>();
-            CircleCollider2D c = go.AddComponent<CircleCollider2D>();
-            c.radius = 6;
-            c.isTrigger = true;
-            Coin coin = go.AddComponent<Coin>();
-            coin.sprites = Sprites("coin", 20);
-            coin.collectSprites = Sprites("coin collect", 9);
-        });
+        return Collectible<Coin>("coin", c => { c.sprites = Sprites("coin", 20); c.collectSprites = Sprites("coin collect", 9); });
     }
 
     public static GameObject Life()
     {
-        return Prefab("life", go =>
+        return Collectible<CollectibleLife>("life", l => { l.sprites = Sprites("life", 22); l.collectSprites = Sprites("life collect", 9); });
+    }
+
+    /// <summary>Something picked up by touching it: a trigger circle.</summary>
+    static GameObject Collectible<T>(string name, System.Action<T> set) where T : Component
+    {
+        return Prefab(name, go =>
         {
             go.AddComponent<SpriteRenderer>();
             CircleCollider2D c = go.AddComponent<CircleCollider2D>();
             c.radius = 6;
             c.isTrigger = true;
-            CollectibleLife life = go.AddComponent<CollectibleLife>();
-            life.sprites = Sprites("life", 22);
-            life.collectSprites = Sprites("life collect", 9);
+            set(go.AddComponent<T>());
         });
     }
 
