@@ -303,7 +303,6 @@ namespace UnityEngine
             go.transform.localPosition = src.transform.localPosition;
             go.transform.rotation = src.transform.rotation;
             go.transform.localScale = src.transform.localScale;
-            if (parent == null) { go.transform.position = src.transform.position; go.transform.rotation = src.transform.rotation; }
             foreach (Component c in src.components)
             {
                 if (c is Transform || c.destroyed) continue;

@@ -82,7 +82,6 @@ namespace UnityEngine
         public static Touch GetTouch(int i) { return touches[i]; }
         public static bool GetMouseButtonDown(int button) { return button == 0 && touches.Count > 0 && touches[0].phase == TouchPhase.Began; }
         public static bool GetMouseButtonUp(int button) { return button == 0 && touches.Count > 0 && touches[0].phase == TouchPhase.Ended; }
-        public static bool GetMouseButton(int button) { return button == 0 && touches.Count > 0; }
         public static bool GetKeyDown(KeyCode key) { return keysDown.Contains(key); }
 
         /// <summary>Host side: the one touch of the coming frame, in screen pixels.</summary>
@@ -245,7 +244,6 @@ namespace UnityEngine
         public Color color = Color.white;
         readonly Dictionary<string, float> floats = new Dictionary<string, float>();
         public void SetFloat(string name, float value) { floats[name] = value; }
-        public float GetFloat(string name) { float v; return floats.TryGetValue(name, out v) ? v : 0; }
     }
 
     public class Renderer : Component
