@@ -11,14 +11,7 @@ public class MovingPlatform : EntityOnPath
 	{
 		if (fallenTimer > 0)
 		{
-			// Drops like a falling platform: 0.4 px faster a step, capped at 7, for 61 steps.
-			if (fallenTimer < 62)
-			{
-				float y = fallenTimer * 0.4f;
-				if (y > 7) y = 7;
-				transform.Translate(new Vector2(0, -y));
-				fallenTimer ++;
-			}
+			fallenTimer = drop(transform, fallenTimer);
 		}
 		else if (startedMoving)
 		{

@@ -52,6 +52,20 @@ public class Platform : MonoBehaviour
 	
 	
 	/// <summary>
+	/// One step of a drop like a falling platform's: 0.4 px faster a step, capped at 7, for 61
+	/// steps. Returns the next step.
+	/// </summary>
+	public static int drop(Transform t, int step)
+	{
+		if (step >= 62) return step;
+		float y = step * 0.4f;
+		if (y > 7) y = 7;
+		t.Translate(new Vector2(0, -y));
+		return step + 1;
+	}
+	
+	
+	/// <summary>
 	/// True once the platform has sunk below the lowest row of its level, gaps included.
 	/// </summary>
 	public bool isTooLow()

@@ -47,13 +47,7 @@ public class PlatformElement : MonoBehaviour
 	{
 		if (falling)
 		{
-			if (fallenTimer < 62)
-			{
-				float y = fallenTimer * 0.4f;
-				if (y > 7) y = 7;
-				transform.Translate(new Vector2(0, -y));
-				fallenTimer ++;
-			}
+			fallenTimer = Platform.drop(transform, fallenTimer);
 			return;
 		}
 		if (platform == null) return;
