@@ -50,7 +50,7 @@ static class Parts
     public static SimpleButton Button(string name, GameObject parent, float x = 0, float y = 0, float w = 40, float h = 40)
     {
         GameObject go = Art(name, parent, x, y, -1);
-        Box(go, w, h);
+        Box(go, w, h, 0, 0, true);
         SimpleButton b = go.AddComponent<SimpleButton>();
         b.spriteUp = new Sprite(name + "_up", w, h);
         b.spriteDown = new Sprite(name + "_down", w, h);

@@ -25,6 +25,7 @@ public static class Program
         {
             if (!Run(line)) break;
         }
+        PlayerPrefs.Save();
         return 0;
     }
 

@@ -135,7 +135,9 @@ static class Scenes
             Art("extreme", go).tag = "extreme";
             Text("level number", go).gameObject.tag = "level number";
             Text("level coin number", go, 0, -20).gameObject.tag = "level coin number";
-            Art("level lock", go).tag = "level lock";
+            GameObject levelLock = Art("level lock", go);
+            levelLock.tag = "level lock";
+            levelLock.SetActive(false);
         });
     }
 
