@@ -38,6 +38,10 @@ public class OutOfLivesPopup : PopupWindow
 		if (closeButton.isPressed() || Input.GetKeyDown(KeyCode.Escape))
 		{
 			close();
+			
+			// in the game, back to the try-again popup it was opened from
+			if (GameController.instance != null)
+				GameController.instance.tryAgainPopup.open(true);
 		}
 	}
 	

@@ -119,7 +119,7 @@ public class MenuTests : Stage
     }
 
     [Fact]
-    public void OutOfLivesInTheGameRefillsAndRestartsTheLevel()
+    public void OutOfLivesInTheGameGoesBackToTryAgainOrRefillsAndRestartsTheLevel()
     {
         Prefs("{\"level selected\":3,\"total lives\":0,\"total coins\":100}");
         Program.Start("game");
@@ -128,6 +128,10 @@ public class MenuTests : Stage
         GameController.instance.tryAgainPopup.open(true);
         Run("tap try again yes");
         Assert.True(Active("out of lives popup"));
+        // Closed, it hands back to the try-again popup, which asks again.
+        Run("tap out of lives close");
+        Assert.True(Active("try again popup"));
+        Run("tap try again yes");
         Run("tap refill lives");
         Assert.Equal(50, GlobalSettings.instance.totalCoins);
         Assert.Equal("10", GameController.instance.lifeText.getStringValue());
