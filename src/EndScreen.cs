@@ -265,6 +265,7 @@ public class EndScreen : MonoBehaviour {
 		{
 			// set the endless mode to true
 			GlobalSettings.instance.endlessMode = true;
+			AdsManager.instance.RestartPressed();
 
 			// go to the game screen
 			TransitionController.instance.fadeIn("game");

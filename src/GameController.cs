@@ -894,6 +894,7 @@ public class GameController : MonoBehaviour {
     public void finishGame(bool restart = false)
     {
         if(GlobalSettings.instance.endlessMode) AdsManager.instance.EndOfGame();
+        if(restart) AdsManager.instance.RestartPressed();
 
         // Static, so the next scene's `Awake` can tell a restart from a normal exit.
         hasRestarted = restart;

@@ -235,18 +235,27 @@ public class ServicesTests : Stage
     }
 
     [Fact]
-    public void FailedFetchKeepsTheDefaults()
+    public void FailedFetchKeepsTheDefaultsAndRestartsShowTheAd()
     {
         FetchConfig("404 Not Found", TimeConfig);
         Assert.Equal(0, Shown("use apple ads"));
         GameServices.LoadAd("unit");
-        // Game based, after two games, shown on restart.
-        AdsManager.instance.RestartPressed();
-        AdsManager.instance.RestartPressed();
-        Frames(1);
+        // Game based, after two games, shown on restart: the try-again popup's yes, the score screen's play.
+        Program.Start("game");
+        for (int i = 0; i < 2; i++)
+        {
+            Frames(5);
+            GameController.instance.tryAgainPopup.open(true);
+            Program.Run("tap try again yes");
+            Frames(100);
+        }
         Assert.Equal(0, Shown("show ad"));
-        AdsManager.instance.RestartPressed();
+        GlobalSettings.instance.endlessMode = true;
+        GameController.instance.exitToScoreScreen();
+        Frames(200);
+        Program.Run("tap play");
         Frames(1);
         Assert.Equal(1, Shown("show ad"));
+        Assert.Empty(EngineLoop.errors);
     }
 }
