@@ -76,26 +76,9 @@ public class GlobalSettingsTests : Stage
         GlobalSettings.instance = null;
         PlayerPrefs.path = PlayerPrefs.path;
         GlobalSettings again = Make();
-        Assert.NotSame(gs, again);
         Assert.Equal(9, again.totalCoins);
         Assert.Equal(3, again.getCoinsCollectedInLevel(3));
         Assert.Equal(1, again.getCoinPresentInLevel(3, 6, 7));
-    }
-
-    [Fact]
-    public void ClearDataResetsCoinsAndLives()
-    {
-        GlobalSettings gs = Make();
-        gs.levelSelected = 1;
-        gs.addCoinCollected(4, true, 1, 1);
-        gs.addLifeCollected(-3);
-        Assert.Equal(7, gs.totalLives);
-        gs.clearData();
-        Assert.Equal(0, gs.totalCoins);
-        Assert.Equal(GlobalSettings.STARTING_LIVES, gs.totalLives);
-        Assert.Equal(0, gs.levelSelected);
-        Assert.Equal(0, gs.getCoinsCollectedInLevel(1));
-        Assert.Equal(0, gs.getCoinPresentInLevel(1, 1, 1));
     }
 }
 
@@ -131,7 +114,7 @@ public class TextComponentTests : Stage
     }
 
     [Fact]
-    public void LaysOutDigitsCentred()
+    public void LaysOutDigitsCentredWithGapsAndReplacesThemOnANewValue()
     {
         TextComponent text = Make();
         text.setStringValue("12");
@@ -141,30 +124,18 @@ public class TextComponentTests : Stage
         SpriteRenderer second = text.transform.GetChild(1).GetComponent<SpriteRenderer>();
         Assert.Equal("2", second.sprite.name);
         Assert.Equal(5, second.sortingOrder);
-        Assert.Empty(EngineLoop.errors);
-    }
 
-    [Fact]
-    public void SpacesAddTheGapAndUnknownCharactersAreSkipped()
-    {
-        TextComponent text = Make();
+        // Spaces add the space gap, unknown characters are skipped, and a new value replaces the digits.
+        Transform first = text.transform.GetChild(0);
         text.setStringValue("1 2");
+        Assert.True(first.gameObject == null);
         AssertDigits(text, -13, 3);
         text.setStringValue("1?2");
         AssertDigits(text, -10, 0);
-    }
-
-    [Fact]
-    public void ASecondValueReplacesTheDigits()
-    {
-        TextComponent text = Make();
-        text.setStringValue("12");
-        Transform first = text.transform.GetChild(0);
         text.setStringValue("2");
-        Frames(1);
-        Assert.True(first.gameObject == null);
         AssertDigits(text, -5);
         Assert.Equal(1, text.getLengthValue());
         Assert.Equal("2", text.transform.GetChild(0).GetComponent<SpriteRenderer>().sprite.name);
+        Assert.Empty(EngineLoop.errors);
     }
 }

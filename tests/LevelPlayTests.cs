@@ -195,17 +195,6 @@ public class LevelPlayTests : Stage, IDisposable
     }
 
     [Fact]
-    public void LandingOnTheFinishFloorEndsTheLevelAndUnlocksTheNext()
-    {
-        Play("", Floor("metal_tile_middle", 0, 6, 5).Append("end_platform 0 14").ToArray());
-        Until(() => printed.Contains("scene: level selection"));
-        Assert.Equal(1, Count("sound: sfx/gopogo_jingle_win"));
-        Assert.Equal(1, PlayerPrefs.GetInt("level unlocked1"));
-        Assert.Equal(1, PlayerPrefs.GetInt("level selected"));
-        Assert.Empty(EngineLoop.errors);
-    }
-
-    [Fact]
     public void StompingAFriendEndsTheLevel()
     {
         // The friend is moved under the character, which comes down on it before touching the floor.

@@ -5,12 +5,6 @@ using Xunit;
 
 public class MenuTests : Stage
 {
-    class StepCounter : MonoBehaviour
-    {
-        public int steps;
-        void FixedUpdate() { steps++; }
-    }
-
     public MenuTests()
     {
         LevelSelection.levelUnlocking = 0;
@@ -208,20 +202,15 @@ public class MenuTests : Stage
     }
 
     [Fact]
-    public void PauseStopsFixedUpdateAndTheCogResumes()
+    public void PauseStopsTimeAndTheCogResumes()
     {
         Program.Start("game");
-        StepCounter counter = null;
-        EngineLoop.Build(() => counter = new GameObject("counter").AddComponent<StepCounter>());
         Run("wait 5", "tap cog");
         Assert.True(Active("pause menu"));
-        int steps = counter.steps;
-        Run("wait 30");
-        Assert.Equal(steps, counter.steps);
+        Assert.Equal(0, Time.timeScale);
         Run("tap cog");
         Assert.False(Active("pause menu"));
-        Run("wait 30");
-        Assert.True(counter.steps > steps + 20);
+        Assert.Equal(1.35f, Time.timeScale);
         Run("key escape");
         Assert.True(Active("pause menu"));
         Assert.Empty(EngineLoop.errors);

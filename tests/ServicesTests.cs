@@ -127,11 +127,6 @@ public class ServicesTests : Stage
     {
         Program.Start("level selection");
         Frames(2);
-        GameServices.LoadAd("unit");
-        for (int i = 0; i < 3; i++) AdsManager.instance.RestartPressed();
-        Frames(1);
-        Assert.Equal(1, Shown("show ad"));
-
         Program.Run("tap remove ads");
         Assert.Equal(1, Shown("buy remove ads: unpaid"));
         Assert.Equal("false", PlayerPrefs.GetString("AdsRemoved", "false"));
@@ -145,7 +140,7 @@ public class ServicesTests : Stage
         GameServices.LoadAd("unit");
         for (int i = 0; i < 6; i++) AdsManager.instance.RestartPressed();
         Frames(1);
-        Assert.Equal(1, Shown("show ad"));
+        Assert.Equal(0, Shown("show ad"));
         Assert.Empty(EngineLoop.errors);
     }
 

@@ -95,13 +95,11 @@ namespace UnityEngine
             while (Time.timeScale > 0 && fixedAccumulator >= Time.fixedDeltaTime)
             {
                 fixedAccumulator -= Time.fixedDeltaTime;
-                Time.deltaTime = Time.fixedDeltaTime;
                 StartPending();
                 foreach (MonoBehaviour b in behaviours.ToArray()) if (Live(b) && b.started) Send(b, "FixedUpdate");
                 Physics2D.Step(Time.fixedDeltaTime);
             }
-            Time.deltaTime = frameTime * Time.timeScale;
-            Time.time += Time.deltaTime;
+            Time.time += frameTime * Time.timeScale;
             StartPending();
             foreach (MonoBehaviour b in behaviours.ToArray()) if (Live(b) && b.started) Send(b, "Update");
             RunCoroutines();

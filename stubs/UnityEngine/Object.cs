@@ -99,12 +99,6 @@ namespace UnityEngine
             return null;
         }
 
-        public Component GetComponent(Type t)
-        {
-            foreach (Component c in components) if (!c.destroyed && t.IsInstanceOfType(c)) return c;
-            return null;
-        }
-
         public T[] GetComponentsInChildren<T>() where T : class
         {
             List<T> found = new List<T>();
@@ -156,7 +150,6 @@ namespace UnityEngine
         public override string name { get { return gameObject.name; } set { gameObject.name = value; } }
         public string tag { get { return gameObject.tag; } set { gameObject.tag = value; } }
         public T GetComponent<T>() where T : class { return gameObject.GetComponent<T>(); }
-        public Component GetComponent(Type t) { return gameObject.GetComponent(t); }
         public T[] GetComponentsInChildren<T>() where T : class { return gameObject.GetComponentsInChildren<T>(); }
         public void SendMessage(string methodName, object value = null) { gameObject.SendMessage(methodName, value); }
 
