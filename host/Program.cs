@@ -111,6 +111,7 @@ public static class Program
         if (go == null) { EngineLoop.output("no active object named " + name); return; }
         if (go.GetComponent<TextComponent>() != null) EngineLoop.output("text " + name + ": " + go.GetComponent<TextComponent>().getStringValue());
         else if (go.GetComponent<TextMesh>() != null) EngineLoop.output("text " + name + ": " + go.GetComponent<TextMesh>().text);
+        else if (go.GetComponent<Renderer>() != null && go.GetComponent<Renderer>().material.mainTexture != null) EngineLoop.output(name + " shows " + go.GetComponent<Renderer>().material.mainTexture.name);
         else EngineLoop.output(name + " has no text");
     }
 }

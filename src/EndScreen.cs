@@ -259,6 +259,7 @@ public class EndScreen : MonoBehaviour {
 
 	// On Update
 	void Update () {
+		if (CrossPromotion.instance != null && CrossPromotion.instance.crossPromotionCurrentlyDisplayed) return;
 
 		// check for the pressing of the play button
 		if (playButton.isPressed() == true)

@@ -271,6 +271,7 @@ public class LevelSelection : MonoBehaviour {
 	
 	void Update()
 	{
+		if (CrossPromotion.instance != null && CrossPromotion.instance.crossPromotionCurrentlyDisplayed) return;
 		if (outOfLivesPopup.gameObject.activeInHierarchy)
 			return;
 		

@@ -78,6 +78,19 @@ public class ServicesTests : Stage
         Assert.Empty(EngineLoop.errors);
     }
 
+    [Fact]
+    public void PromotionUnitOverALevelButtonOnlyOpensItsPage()
+    {
+        Program.Start("level selection");
+        // No server: the image requests fail at once, on this machine.
+        foreach (AdUnit unit in CrossPromotion.instance.adUnits) unit.imageUrl = "http://127.0.0.1:9/";
+        // Promotion 1 lies over the first level's button.
+        foreach (string line in new[] { "wait 10", "tap more games", "touch 100 648", "release", "wait 60" }) Program.Run(line);
+        Assert.Contains("open url: http://www.games-studio.example/promotion/promotion-1", printed);
+        Assert.DoesNotContain("scene: game", printed);
+        Assert.Empty(EngineLoop.errors);
+    }
+
     static void FallOffTheFirstPlatform()
     {
         foreach (string line in new[] { "touch 320 568", "drag -300 10", "wait 300", "release", "wait 60" }) Program.Run(line);

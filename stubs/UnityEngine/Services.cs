@@ -241,6 +241,7 @@ namespace UnityEngine
     public class Material : Object
     {
         public Color color = Color.white;
+        public Texture2D mainTexture;
         readonly Dictionary<string, float> floats = new Dictionary<string, float>();
         public void SetFloat(string name, float value) { floats[name] = value; }
     }
