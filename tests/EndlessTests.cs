@@ -1,5 +1,5 @@
 // Endless mode: generated levels, chunks and backgrounds streaming in, numbered platforms and the
-// score, the generator's rules, and the particle pools.
+// score, the danger sign, the generator's rules, and the particle pools.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -68,6 +68,20 @@ public class EndlessTests : Stage
             if (i > 0) Assert.True(t.go.transform.position.x > g.tileGroups[i - 1].go.transform.position.x);
             Assert.Equal(i.ToString(), t.go.GetComponent<Platform>().numberPlate.GetComponent<TextComponent>().getStringValue());
         }
+
+        // Landing on each level's first platform and on each platform before an enemy's, one landing
+        // has the enemy beyond the view's right edge: the danger sign sounds, hides once the enemy is
+        // in view, and the run goes on scoring.
+        for (int i = c.indexTileGroup + 1; i < g.tileGroups.Count - 1 && !printed.Contains("sound: sfx/danger"); i++)
+        {
+            Platform next = g.tileGroups[i + 1].go.GetComponent<Platform>();
+            if (next.walkerOnIt != null || next.flyingEnemyOnIt != null || g.tileGroups[i] == FirstGroupOf(g.tileGroups[i].getLevel())) LandOn(g.tileGroups[i]);
+        }
+        Assert.Contains("sound: sfx/danger", printed);
+        LandOn(g.tileGroups[c.indexTileGroup + 1]);
+        Assert.False(g.dangerSignal.GetComponent<SpriteRenderer>().enabled);
+        Assert.Equal(c.indexTileGroup, GlobalSettings.instance.lastScore);
+        Assert.Equal(0, c.deadTimer);
         Assert.Empty(EngineLoop.errors);
     }
 
