@@ -151,7 +151,7 @@ private void SetAdsParameters(string data)
                         displayMode = (c.InnerText == "onRestart" ? AdsDisplayMode.OnRestart : AdsDisplayMode.OnEndScreen);
                         if ( c.Attributes.GetNamedItem("delay") != null )
                         {
-                            delayBeforeDisplayingAd = float.Parse(c.Attributes.GetNamedItem("delay").Value);
+                            delayBeforeDisplayingAd = float.Parse(c.Attributes.GetNamedItem("delay").Value, System.Globalization.CultureInfo.InvariantCulture);
                         }
                     }
                     else

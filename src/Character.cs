@@ -463,7 +463,7 @@ public class Character : MonoBehaviour {
 			tipLockedPosition = tip.transform.position;
 			// An almost upright tilt snaps to 0 at landing, so the following jump is vertical.
 			if (Mathf.Cos(lockedAngleRadians) > SNAP_HIGH) {
-				lockedAngle = 0;
+				setLockedAngle(0);
 				rotateAroundPoint(0, false);
 			}
 		}

@@ -88,7 +88,7 @@ public class CrumblePlatform : Platform
 			{
 				foreach (SpriteRenderer sr in shadowContainer.GetComponentsInChildren<SpriteRenderer>())
 				{
-					sr.material.color = new Color(1, 1, 1, 1 + disappearTimer / 35.0f);
+					sr.material.color = new Color(1, 1, 1, 1 - disappearTimer / 35.0f);
 				}
 				
 				Vector3 scale = shadowContainer.transform.localScale;
@@ -147,8 +147,8 @@ public class CrumblePlatform : Platform
 				else particles[i].transform.localScale = scale;
 			}
 		}
-		// Once any debris is gone the timer stops, leaving later spawns to restart it.
-		if (particleRemoved) particleTimer = 0;
+		// Once all debris is gone the timer stops, leaving later spawns to restart it.
+		if (particleRemoved && particles.Count == 0) particleTimer = 0;
 		
 		if (particleTimer > 0) particleTimer++;
 	}

@@ -87,13 +87,13 @@ public class EntityOnPath : Platform
 			if (pathPoints[currentPoint].y < yPos) 
 			{
 				transform.Translate(new Vector3 (0, -speed, 0));
-				direction = DIRECTIONS.UP;
+				direction = DIRECTIONS.DOWN;
 			}
 			
 			else if (pathPoints[currentPoint].y > yPos)
 			{
 				transform.Translate(new Vector3 (0, speed, 0));
-				direction = DIRECTIONS.DOWN;
+				direction = DIRECTIONS.UP;
 			}
 		}
 	}

@@ -64,7 +64,7 @@ public class FlyingEnemy : EntityOnPath
                 i++;
 
             }
-            while (tile == null && i <= 11);
+            while (tile == null && i <= 11 && i <= y);
             
         }
 

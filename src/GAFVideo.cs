@@ -49,11 +49,13 @@ public class GAFVideo : MonoBehaviour {
 				Debug.Log("movie loaded");
 			}
 			
-			// Stays false for the non-baked clip, because _isPlaying is only set on the baked
-			// path.
 			if(_isPlaying && !gafMovie.isPlaying()) 
 			{
 	            isFinished = true;
+			}
+			else if(gafMovie.isPlaying())
+			{
+				_isPlaying = true;
 			}
 		}
 		

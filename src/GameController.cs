@@ -356,13 +356,6 @@ public class GameController : MonoBehaviour {
 	void Awake()
 	{
 
-        // `GlobalSettings.instance` is dereferenced here before the null check below, so the
-        // fallback creation only helps if this first access succeeds.
-        if (GlobalSettings.instance.isEditorBuild())
-        {
-            GlobalSettings.instance.endlessMode = false;
-        }
-
         GameController.instance = this;
         
         // 1.35 is the normal game speed; `unpauseGame` restores this same value, so the two must
@@ -374,6 +367,11 @@ public class GameController : MonoBehaviour {
             GameObject root = new GameObject();
             root.AddComponent<GlobalSettings>();
             root.GetComponent<GlobalSettings>().init();
+        }
+
+        if (GlobalSettings.instance.isEditorBuild())
+        {
+            GlobalSettings.instance.endlessMode = false;
         }
 
         // These statics persist across scene loads, so they are reset here. Otherwise a restarted
@@ -951,20 +949,21 @@ public class GameController : MonoBehaviour {
         character.transform.parent = null;
 
         // Crumbling or falling platforms are rebuilt from the respawn tile rightwards until the
-        // row hits an empty tile or a different type. Tiles are looked up in `level`, the current
+        // row hits an empty tile or a different type. Tiles are looked up in the respawn group's
         // level.
+        LevelController respawnLevel = GameController.instance.tileGroups[index].getLevel();
         if (GameController.instance.tileGroups[index].type == Tile.TYPE.CRUMBLE)
         {
             int i = 0;
             while (true)
             {
-                if (Tile.getTile(level, startX + i, startY) != null)
+                if (Tile.getTile(respawnLevel, startX + i, startY) != null)
                 {
-                    if (Tile.getTile(level, startX + i, startY).type == Tile.TYPE.CRUMBLE)
+                    if (Tile.getTile(respawnLevel, startX + i, startY).type == Tile.TYPE.CRUMBLE)
                     {
-                        if (Tile.getTile(level, startX + i, startY).go != null)
+                        if (Tile.getTile(respawnLevel, startX + i, startY).go != null)
                         {
-                            Tile.getTile(level, startX + i, startY).go.GetComponent<CrumblePlatform>().rebuild();
+                            Tile.getTile(respawnLevel, startX + i, startY).go.GetComponent<CrumblePlatform>().rebuild();
                         }
                     }
                     else
@@ -986,13 +985,13 @@ public class GameController : MonoBehaviour {
             int i = 0;
             while (true)
             {
-                if (Tile.getTile(level, startX + i, startY) != null)
+                if (Tile.getTile(respawnLevel, startX + i, startY) != null)
                 {
-                    if (Tile.getTile(level, startX + i, startY).type == Tile.TYPE.FALLING)
+                    if (Tile.getTile(respawnLevel, startX + i, startY).type == Tile.TYPE.FALLING)
                     {
-                        if (Tile.getTile(level, startX + i, startY).go != null)
+                        if (Tile.getTile(respawnLevel, startX + i, startY).go != null)
                         {
-                            Tile.getTile(level, startX + i, startY).go.GetComponent<FallingPlatform>().rebuild();
+                            Tile.getTile(respawnLevel, startX + i, startY).go.GetComponent<FallingPlatform>().rebuild();
                         }
                     }
                     else
@@ -1160,8 +1159,8 @@ public class GameController : MonoBehaviour {
         {
             cars[i].transform.Translate(new Vector2(-carSpeeds[i], 0));
 
-            // Cars are culled at world X -300, not relative to the camera.
-            if (cars[i].transform.position.x < -300)
+            // Cars more than 300 left of the camera are culled.
+            if (cars[i].transform.position.x - Camera.main.transform.position.x < -300)
             {
                 cars[i].SetActive(false);
                 cars.RemoveAt(i);

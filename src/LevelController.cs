@@ -265,6 +265,8 @@ public class LevelController : MonoBehaviour {
       GameController.instance.character = character.GetComponent<Character>();
       characterInLevelXml = true;
     }
+    else if (tileType == "character") {
+    }
     else if (tileType == "metal_tile_left" ||
              tileType == "metal_tile_middle" ||
              tileType == "metal_tile_right") {
@@ -440,13 +442,13 @@ public class LevelController : MonoBehaviour {
       }
       
       // Grid rows grow upward, so y - 1 is the cell below the steam source. If that cell has no
-      // object, the pipe is taken to start one column to the left, whose object sits at x + 1.
+      // object, the pipe is taken to start one column to the left, whose object sits at x - 1.
       if (grid[x, y - 1].go != null) {
         grid[x, y - 1].go.GetComponent<PipePlatform>().steamGenerator = tileGO.GetComponent<SteamGenerator>();      
       }
       else {
         // other kind of steam tiles (not pipes)
-        grid[x + 1, y - 1].go.GetComponent<PipePlatform>().steamGenerator = tileGO.GetComponent<SteamGenerator>();      
+        grid[x - 1, y - 1].go.GetComponent<PipePlatform>().steamGenerator = tileGO.GetComponent<SteamGenerator>();      
       }
     }
     else if (tileType.StartsWith("conveyor_belt")) {

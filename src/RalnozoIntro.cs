@@ -59,7 +59,10 @@ public class RalnozoIntro : MonoBehaviour {
 		{
 			SoundManager.instance.playSound("ralnozo_sound", 1.0f);
 		}
-		
+	}
+	
+	void Update()
+	{
 		// transition out of this screen on click
 		if (Input.GetMouseButtonUp(0))
 		{

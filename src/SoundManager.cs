@@ -97,9 +97,7 @@ public class SoundManager : MonoBehaviour {
     audioSources[indexSound].volume = v;
     audioSources[indexSound].clip = clip;
 
-    if (loop) {
-      audioSources[indexSound].loop = true;
-    }
+    audioSources[indexSound].loop = loop;
 
     audioSources[indexSound].Play();
     lastSoundPlayed = clip;

@@ -69,6 +69,7 @@ public class SteamGenerator : MonoBehaviour {
   private void activate() {
     if (activeTimer == 0) {
       activeTimer = 1;
+      stopTimer = 0;
       steamSr.enabled = true;
       col.enabled = true;
 

@@ -131,7 +131,7 @@ public class TextComponent : MonoBehaviour
 		
 		// Drops the gap after the last character. For "12" with widths 8 and 8 and a gap of 2, the
 		// total is 8+2+8 = 18.
-		totalSize -= regularGap;
+		if (thisDigit > 0 && v[v.Length - 1] != ' ') totalSize -= regularGap;
 		
 		// Only CENTER moves the digits. LEFT and RIGHT both leave them starting at x = 0.
 		if(align == ALIGN.CENTER)

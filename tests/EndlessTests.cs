@@ -85,6 +85,30 @@ public class EndlessTests : Stage
         Assert.Empty(EngineLoop.errors);
     }
 
+    [Fact]
+    public void ContinueRebuildsTheBrokenRespawnPlatformOfTheLevelBehind()
+    {
+        PlayerPrefs.SetInt("total coins", 1000);
+        GameController g = StartEndless(5);
+        Frames(60);
+        Tile rock = g.tileGroups.First(t => t.getLevel() == g.levels[1] && t.type == Tile.TYPE.CRUMBLE);
+        LandOn(rock);
+        BoxCollider2D piece = rock.go.GetComponent<BoxCollider2D>();
+        for (int i = 0; i < 400 && piece.enabled; i++) Frames(1);
+
+        // Off the broken rock, the character drops past the next level's start and dies there.
+        Character c = g.character;
+        c.transform.position = new Vector3(g.levels[2].transform.position.x + 4, rock.go.transform.position.y - 100, c.transform.position.z);
+        for (int i = 0; i < 300 && GameObject.Find("continue popup") == null; i++) Frames(1);
+        Assert.Equal(2, g.currentLevel);
+        Program.Run("tap continue pay");
+        Assert.True(piece.enabled);
+        Frames(200);
+        Assert.Equal(rock.indexTileGroup, g.character.indexTileGroup);
+        Assert.Equal(0, g.character.deadTimer);
+        Assert.Empty(EngineLoop.errors);
+    }
+
     /// <summary>Platform kinds of the groups of levels generated from the given platform count on.</summary>
     static List<Tile> Generate(int platformNumber, int levels)
     {

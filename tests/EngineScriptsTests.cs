@@ -32,6 +32,11 @@ public class SoundManagerTests : Stage
         sm.playSound("coin");
         Assert.Equal(3, Played("coin"));
         Assert.Equal(1, Played("click"));
+
+        // A looping effect's source, taken again in the round, plays the next effect once.
+        sm.playSound("steam", 0.55f, true);
+        foreach (string clip in new[] { "zap", "crash", "death", "spring", "chain" }) sm.playSound(clip);
+        Assert.All(sm.GetComponentsInChildren<AudioSource>(), s => Assert.False(s.loop));
         Assert.Empty(EngineLoop.errors);
     }
 

@@ -14,6 +14,20 @@ public class HostTests : Stage
         Program.Run("tap tap to start");
         Program.Run("wait 60");
         Assert.Equal("level selection", Application.loadedLevelName);
+
+        // A clip that is not baked, started by its own player, moves on once it has played.
+        GAF.Core.GAFMovieClip clip = null;
+        EngineLoop.Build(() =>
+        {
+            GameObject go = new GameObject("clip");
+            clip = go.AddComponent<GAF.Core.GAFMovieClip>();
+            go.AddComponent<GAFVideo>().nextScene = "title screen";
+        });
+        clip.playing = true;
+        Program.Run("wait 2");
+        clip.playing = false;
+        Program.Run("wait 2");
+        Assert.Equal("title screen", Application.loadedLevelName);
         Assert.Empty(EngineLoop.errors);
     }
 

@@ -113,16 +113,36 @@ public class LevelPlayTests : Stage, IDisposable
     [Fact]
     public void JumpingOnAPipeSwitchesItsSteam()
     {
-        // The vent stands over the metal cell left of the pipe, clear of the character.
-        Play("", "metal_tile_left 0 6", "pipe 2 6", "metal_tile_middle 4 6", "metal_tile_right 6 6", "steam_tile_1 1 7 1");
-        BoxCollider2D steam = GameObject.Find("steam_tile(Clone)").GetComponent<BoxCollider2D>();
+        // The vent stands over the pipe's right half, clear of the character on its left half.
+        Play("", "metal_tile_left 0 6", "pipe 3 6", "metal_tile_right 5 6", "steam_tile_1 4 7 1");
+        SteamGenerator vent = GameObject.Find("steam_tile(Clone)").GetComponent<SteamGenerator>();
+        BoxCollider2D steam = vent.GetComponent<BoxCollider2D>();
         Until(() => Bounces == 1);
         Assert.True(steam.enabled);
         Assert.Equal(1, Count("sound: sfx/steam"));
         Until(() => Bounces == 2);
         Assert.False(steam.enabled);
+
+        // Hits while the steam is still dying away switch it on, off and on again, seen whole.
+        vent.impact();
+        vent.impact();
+        Assert.False(steam.enabled);
+        vent.impact();
+        Frames(20);
+        Assert.True(steam.enabled && vent.steam.GetComponent<SpriteRenderer>().enabled);
         Assert.Equal(0, Character.deadTimer);
         Assert.Empty(EngineLoop.errors);
+    }
+
+    [Fact]
+    public void GameStartedWithNoSettingsMakesItsOwn()
+    {
+        Program.Start("intro");
+        UnityEngine.Object.Destroy(GlobalSettings.instance.gameObject);
+        GlobalSettings.instance = null;
+        EngineLoop.LoadScene("game");
+        Assert.NotNull(GlobalSettings.instance);
+        Assert.NotNull(GameController.instance.level);
     }
 
     [Fact]

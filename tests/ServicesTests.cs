@@ -1,6 +1,7 @@
 // The game's side of the platform services: achievements, purchases, sign-in, rewarded video and
 // the remote ads config.
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -217,13 +218,17 @@ public class ServicesTests : Stage
     }
 
     const string TimeConfig = "<ads><config platform=\"ios\"><mode>game</mode></config><config platform=\"android\"><mode>time</mode>"
-        + "<frequency>1000</frequency><start>0</start><start session=\"1\">1000</start><display>onEndScreen</display>"
+        + "<frequency>1000</frequency><start>0</start><start session=\"1\">1000</start><display delay=\"0.5\">onEndScreen</display>"
         + "<enabled>true</enabled><useAppleAds>true</useAppleAds></config></ads>";
 
     [Fact]
     public void FetchedConfigSwitchesToTimeModeShownOnTheEndScreen()
     {
-        FetchConfig("200 OK", TimeConfig);
+        // The phone's locale writes decimals with a comma; the config's delay keeps its dot.
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try { FetchConfig("200 OK", TimeConfig); }
+        finally { CultureInfo.CurrentCulture = culture; }
         Assert.Equal(1, Shown("use apple ads"));
         GameServices.LoadAd("unit");
         // Session 0 takes the start of 0 seconds; the whole second after the start must pass.
@@ -233,12 +238,14 @@ public class ServicesTests : Stage
         Assert.Equal(0, Shown("show ad"));
 
         AdsManager.instance.EndOfGame();
-        Frames(1);
+        Frames(25);
+        Assert.Equal(0, Shown("show ad"));
+        Frames(10);
         Assert.Equal(1, Shown("show ad"));
         // The next one waits for the frequency's 1000 seconds.
         GameServices.LoadAd("unit");
         AdsManager.instance.EndOfGame();
-        Frames(1);
+        Frames(35);
         Assert.Equal(1, Shown("show ad"));
     }
 

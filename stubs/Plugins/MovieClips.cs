@@ -7,7 +7,8 @@ namespace GAF.Core
     public class GAFMovieClip : MonoBehaviour
     {
         public bool isLoaded;
-        public bool isPlaying() { return false; }
+        public bool playing;
+        public bool isPlaying() { return playing; }
     }
 
     public class GAFBakedMovieClip : MonoBehaviour
