@@ -88,8 +88,6 @@ public static class Program
         Vector3 p = Camera.main.WorldToScreenPoint(col != null ? col.bounds.center : go.transform.position);
         Input.SetTouch(TouchPhase.Began, p);
         EngineLoop.Frame();
-        // The release comes in a frame with a fixed step, so scripts that read it there see it.
-        while (!EngineLoop.NextFrameHasFixedStep() && Time.timeScale > 0) EngineLoop.Frame();
         Input.SetTouch(TouchPhase.Ended, p);
         EngineLoop.Frame();
     }

@@ -84,9 +84,6 @@ namespace UnityEngine
             pendingOperation = op;
         }
 
-        /// <summary>Whether the next frame runs at least one fixed step.</summary>
-        public static bool NextFrameHasFixedStep() { return fixedAccumulator + frameTime * Time.timeScale >= Time.fixedDeltaTime; }
-
         /// <summary>One frame of 1/60 s: fixed steps with physics, Update, coroutines, Invoke, a scene change.</summary>
         public static void Frame()
         {
