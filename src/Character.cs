@@ -797,7 +797,7 @@ public class Character : MonoBehaviour {
 				if (col.gameObject.GetComponent<Platform>() != null) {
 					Tile t = col.gameObject.GetComponent<Platform>().getTile().firstTileInGroup;
 					if (t.go.GetComponent<Platform>().numberPlate != null) {
-						GameObject obj = (GameObject)t.go.GetComponent<Platform>().numberPlate;
+						GameObject obj = t.go.GetComponent<Platform>().numberPlate;
 						if (obj != null) {
 							GameController.instance.startBouncingTextEffect(obj.GetComponent<TextComponent>());
 						}
@@ -805,7 +805,7 @@ public class Character : MonoBehaviour {
 				} else if (col.gameObject.GetComponent<PlatformElement>() != null) {
 					Tile t = col.gameObject.GetComponent<PlatformElement>().platform.getTile().firstTileInGroup;
 					if (t.go.GetComponent<Platform>().numberPlate != null) {
-						GameObject obj = (GameObject)t.go.GetComponent<Platform>().numberPlate;
+						GameObject obj = t.go.GetComponent<Platform>().numberPlate;
 						if (obj != null) {
 							GameController.instance.startBouncingTextEffect(obj.GetComponent<TextComponent>());
 						}

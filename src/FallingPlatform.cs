@@ -122,11 +122,11 @@ public class FallingPlatform : Platform
 	{
 		GameObject railing;
 		
-		railing = Instantiate(GameController.instance.getTilePrefab("falling_railing_left")) as GameObject;
+		railing = Instantiate(GameController.instance.getTilePrefab("falling_railing_left"));
 		railing.transform.position = transform.position + new Vector3(0, 64, 0.2f);
 		railing.transform.parent = transform;
 		
-		railing = Instantiate(GameController.instance.getTilePrefab("falling_railing_left2")) as GameObject;
+		railing = Instantiate(GameController.instance.getTilePrefab("falling_railing_left2"));
 		railing.transform.position = transform.position + new Vector3(0, 64, 0.2f);
 		Vector3 scale = railing.transform.localScale;
 		scale.y = 25;
@@ -134,13 +134,13 @@ public class FallingPlatform : Platform
 		railing.transform.parent = transform;
 		railings.Add(railing);
 		
-		railing = Instantiate(GameController.instance.getTilePrefab("falling_railing_right")) as GameObject;
+		railing = Instantiate(GameController.instance.getTilePrefab("falling_railing_right"));
 		// NORMAL_COLLAPSING_TIME is 16, the pixel width of a tile, so this puts the right rail 32
 		// px in from the far end.
 		railing.transform.position = transform.position + new Vector3((NORMAL_COLLAPSING_TIME * width) - 32, 64, 0.2f);
 		railing.transform.parent = transform;
 		
-		railing = Instantiate(GameController.instance.getTilePrefab("falling_railing_right2")) as GameObject;
+		railing = Instantiate(GameController.instance.getTilePrefab("falling_railing_right2"));
 		railing.transform.position = transform.position + new Vector3((NORMAL_COLLAPSING_TIME * width) - 32, 64, 0.2f);
 		railing.transform.parent = transform;
 		scale = railing.transform.localScale;
@@ -152,7 +152,7 @@ public class FallingPlatform : Platform
 		// One middle piece covers 32 px, two tiles, less the two end tiles at each side.
 		for (int i = 0; i < width / 2 - 2; i++)
 		{
-			railing = Instantiate(GameController.instance.getTilePrefab("falling_railing_middle")) as GameObject;
+			railing = Instantiate(GameController.instance.getTilePrefab("falling_railing_middle"));
 			railing.transform.position = transform.position + new Vector3(32 + 32 * i, 32, 0.2f);
 			railing.transform.parent = transform;
 		}

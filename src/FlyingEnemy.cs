@@ -84,7 +84,7 @@ public class FlyingEnemy : EntityOnPath
             // only count up and return, so the normal movement never runs again.
             if (explodeTimer < 40)
             {
-                sr.sprite = explodeSprites[(int)(explodeTimer / 2)];
+                sr.sprite = explodeSprites[explodeTimer / 2];
             }
 
             explodeTimer++;

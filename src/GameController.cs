@@ -916,7 +916,7 @@ public class GameController : MonoBehaviour {
         {
             tutorialAnimation.gameObject.SetActive(false);
             finishGame();
-            endScreenMenu = (GameObject)Instantiate(endScreenMenu_pref);
+            endScreenMenu = Instantiate(endScreenMenu_pref);
             endScreenMenu.transform.localPosition = new Vector3(Camera.main.transform.position.x, Camera.main.transform.position.y + 1500, -5);
             cameraPanningTimer = 1;
 
@@ -1118,7 +1118,7 @@ public class GameController : MonoBehaviour {
         {
             // Lamps drift back by 1/3.5 of camera movement, a parallax layer moving slower than
             // the foreground. Anything more than 300 from the camera is recycled.
-            lamps[i].transform.Translate(-diff / (float)3.5f, 0, 0);
+            lamps[i].transform.Translate(-diff / 3.5f, 0, 0);
             float shadowDiff = lamps[i].transform.position.x - Camera.main.transform.position.x;
             if (shadowDiff < -300)
             {
@@ -1239,21 +1239,21 @@ public class GameController : MonoBehaviour {
 
         // Three shadow strips stacked at -16, -32 and -96, each stretched 22 times wide; only X
         // follows the camera afterwards.
-        GameObject shadow = GameObject.Instantiate(shadows_pref[5]) as GameObject;
+        GameObject shadow = GameObject.Instantiate(shadows_pref[5]);
         shadow.transform.parent = bottomShadow.transform;
         shadow.transform.localPosition = new Vector3(0, -16, 0);
         Vector3 local = shadow.transform.localScale;
         local.x = 22;
         shadow.transform.localScale = local;
         
-		shadow = GameObject.Instantiate(shadows_pref[6]) as GameObject;
+		shadow = GameObject.Instantiate(shadows_pref[6]);
         shadow.transform.parent = bottomShadow.transform;
         shadow.transform.localPosition = new Vector3(0, -32, 0);
         local = shadow.transform.localScale;
         local.x = 22;
         shadow.transform.localScale = local;
         
-		shadow = GameObject.Instantiate(shadows_pref[4]) as GameObject;
+		shadow = GameObject.Instantiate(shadows_pref[4]);
         shadow.transform.parent = bottomShadow.transform;
         shadow.transform.localPosition = new Vector3(0, -96, 0);
         local = shadow.transform.localScale;

@@ -259,7 +259,7 @@ public class LevelController : MonoBehaviour {
     
     // A character is spawned only when none exists yet, so later chunks reuse the existing one.
     if (tileType == "character" && GameController.instance.character == null) {
-      GameObject character = (GameObject) Instantiate(GameController.instance.character_new_pref);
+      GameObject character = Instantiate(GameController.instance.character_new_pref);
       character.transform.parent = gameObject.transform;
       character.transform.localPosition = new Vector3(x * 16, y*16, -1);
       GameController.instance.character = character.GetComponent<Character>();
@@ -274,7 +274,7 @@ public class LevelController : MonoBehaviour {
       GameObject tileGO = null;
       Tile.TYPE type = Tile.TYPE.NORMAL;
         
-      tileGO = (GameObject) Instantiate(GameController.instance.getTilePrefab(tileType));
+      tileGO = Instantiate(GameController.instance.getTilePrefab(tileType));
       tileGO.transform.parent = gameObject.transform;
       tileGO.transform.localPosition = new Vector3(x * 16, y*16, 0);
         
@@ -294,7 +294,7 @@ public class LevelController : MonoBehaviour {
              tileType == "rock_tile_middle2" ||
              tileType == "rock_tile_right") {
 
-      GameObject tileGO = (GameObject) Instantiate(GameController.instance.getTilePrefab(tileType));
+      GameObject tileGO = Instantiate(GameController.instance.getTilePrefab(tileType));
       tileGO.transform.parent = gameObject.transform;
       tileGO.transform.localPosition = new Vector3(x * 16, y*16, 0);
         
@@ -308,7 +308,7 @@ public class LevelController : MonoBehaviour {
       tile.init(this, x + 1, y, Tile.TYPE.CRUMBLE);
     }
     else if (tileType.StartsWith("moving_platform")) {
-      GameObject tileGO = (GameObject) Instantiate(GameController.instance.getTilePrefab(tileType));
+      GameObject tileGO = Instantiate(GameController.instance.getTilePrefab(tileType));
       tileGO.transform.parent = gameObject.transform;
       tileGO.transform.localPosition = new Vector3(x * 16, y*16, 0);
       
@@ -319,7 +319,7 @@ public class LevelController : MonoBehaviour {
       tileGO.GetComponent<Platform>().init(this, tile);  
     }
     else if (tileType.StartsWith("orange_moving_platform")) {
-      GameObject tileGO = (GameObject) Instantiate(GameController.instance.getTilePrefab(tileType));
+      GameObject tileGO = Instantiate(GameController.instance.getTilePrefab(tileType));
       tileGO.transform.parent = gameObject.transform;
       tileGO.transform.localPosition = new Vector3(x * 16, y*16, 0);
       
@@ -331,7 +331,7 @@ public class LevelController : MonoBehaviour {
       tileGO.GetComponent<MovingPlatform>().startedMoving = false;
     }
     else if (tileType.StartsWith("rail_break")) {
-      GameObject tileGO = (GameObject) Instantiate(GameController.instance.getTilePrefab(tileType));
+      GameObject tileGO = Instantiate(GameController.instance.getTilePrefab(tileType));
       tileGO.transform.parent = gameObject.transform;
       tileGO.transform.localPosition = new Vector3(x * 16, y*16, 10);
       
@@ -343,7 +343,7 @@ public class LevelController : MonoBehaviour {
       }
     }
     else if (tileType == "flying_enemy") {
-      GameObject go = (GameObject) Instantiate(GameController.instance.flying_enemy_pref);
+      GameObject go = Instantiate(GameController.instance.flying_enemy_pref);
       go.transform.parent = gameObject.transform;
       go.transform.localPosition = new Vector3(x * 16, y * 16, 0);
       
@@ -354,7 +354,7 @@ public class LevelController : MonoBehaviour {
       go.GetComponent<Platform>().init(this, tile);
     }
     else if (tileType == "walker_basic") {
-      GameObject go = (GameObject) Instantiate(GameController.instance.walker_pref);
+      GameObject go = Instantiate(GameController.instance.walker_pref);
       go.transform.parent = gameObject.transform;
       go.transform.localPosition = new Vector3(x * 16, y * 16, 0);
       go.GetComponent<PlatformElement>().type = PlatformElement.TYPE.WALKER_JUMP_ON;
@@ -366,7 +366,7 @@ public class LevelController : MonoBehaviour {
       tile.go = go;
     }
     else if (tileType == "walker_dog") {
-      GameObject go = (GameObject) Instantiate(GameController.instance.getTilePrefab(tileType));
+      GameObject go = Instantiate(GameController.instance.getTilePrefab(tileType));
       go.transform.parent = gameObject.transform;
       go.transform.localPosition = new Vector3(x * 16, y * 16, 0);
       go.GetComponent<PlatformElement>().type = PlatformElement.TYPE.WALKER_DEADLY;
@@ -378,7 +378,7 @@ public class LevelController : MonoBehaviour {
       tile.go = go;
     }
     else if (tileType.StartsWith("crate")) {
-      GameObject go = (GameObject) Instantiate(GameController.instance.getTilePrefab(tileType));
+      GameObject go = Instantiate(GameController.instance.getTilePrefab(tileType));
       go.transform.parent = gameObject.transform;
       go.transform.localPosition = new Vector3(x * 16, y * 16, 0.1f);
       go.GetComponent<PlatformElement>().type = PlatformElement.TYPE.CRATE;
@@ -389,7 +389,7 @@ public class LevelController : MonoBehaviour {
       tile.go = go;
     }
     else if (tileType.StartsWith("lifter")) {
-      GameObject go = (GameObject) Instantiate(GameController.instance.getTilePrefab(tileType));
+      GameObject go = Instantiate(GameController.instance.getTilePrefab(tileType));
       go.transform.parent = gameObject.transform;
       go.transform.localPosition = new Vector3(x * 16, y * 16, 0);
       go.GetComponent<PlatformElement>().type = PlatformElement.TYPE.LIFTER;
@@ -400,7 +400,7 @@ public class LevelController : MonoBehaviour {
       tile.go = go;
     }
     else if (tileType.StartsWith("pipe")) {
-      GameObject tileGO = (GameObject) Instantiate(GameController.instance.getTilePrefab(tileType));
+      GameObject tileGO = Instantiate(GameController.instance.getTilePrefab(tileType));
       tileGO.transform.parent = gameObject.transform;
       tileGO.transform.localPosition = new Vector3(x * 16, y*16, 0);
       
@@ -417,7 +417,7 @@ public class LevelController : MonoBehaviour {
     else if (tileType == "falling_tile_left" ||
              tileType == "falling_tile_middle" ||
              tileType == "falling_tile_right") {
-      GameObject tileGO = (GameObject) Instantiate(GameController.instance.getTilePrefab(tileType));
+      GameObject tileGO = Instantiate(GameController.instance.getTilePrefab(tileType));
       tileGO.transform.parent = gameObject.transform;
       tileGO.transform.localPosition = new Vector3(x * 16, y*16, 0);
       
@@ -430,7 +430,7 @@ public class LevelController : MonoBehaviour {
       tile.init(this, x + 1, y, Tile.TYPE.FALLING);
     }
     else if (tileType.StartsWith("steam_tile")) {
-      GameObject tileGO = (GameObject) Instantiate(GameController.instance.getTilePrefab("steam_tile"));
+      GameObject tileGO = Instantiate(GameController.instance.getTilePrefab("steam_tile"));
       tileGO.transform.parent = gameObject.transform;
       tileGO.transform.localPosition = new Vector3(x * 16, y*16, -2);
       
@@ -452,7 +452,7 @@ public class LevelController : MonoBehaviour {
       }
     }
     else if (tileType.StartsWith("conveyor_belt")) {
-      GameObject tileGO = (GameObject) Instantiate(GameController.instance.getTilePrefab(tileType));
+      GameObject tileGO = Instantiate(GameController.instance.getTilePrefab(tileType));
       tileGO.transform.parent = gameObject.transform;
       tileGO.transform.localPosition = new Vector3(x * 16, y*16, 0);
       
@@ -483,7 +483,7 @@ public class LevelController : MonoBehaviour {
       }
             
       if (shouldCreateThisCoin == 0) {
-        GameObject tileGO = (GameObject) Instantiate(GameController.instance.coin_pref);
+        GameObject tileGO = Instantiate(GameController.instance.coin_pref);
         tileGO.transform.parent = gameObject.transform;
         tileGO.transform.localPosition = new Vector3(x * 16, y*16, -1);
 
@@ -495,7 +495,7 @@ public class LevelController : MonoBehaviour {
       totalCoins ++;
     }
     else if (tileType == "life") {
-      GameObject tileGO = (GameObject) Instantiate(GameController.instance.life_pref);
+      GameObject tileGO = Instantiate(GameController.instance.life_pref);
       tileGO.transform.parent = gameObject.transform;
       tileGO.transform.localPosition = new Vector3(x * 16, y*16, -1);
       
@@ -504,20 +504,20 @@ public class LevelController : MonoBehaviour {
       tileGO.GetComponent<CollectibleLife>().yT = y;
     }
     else if (tileType == "fan") {
-      GameObject tileGO = (GameObject) Instantiate(GameController.instance.getTilePrefab(tileType));
+      GameObject tileGO = Instantiate(GameController.instance.getTilePrefab(tileType));
       tileGO.transform.parent = gameObject.transform;
       tileGO.transform.localPosition = new Vector3(x * 16, y*16, 5);
       tileGO.GetComponent<SimpleAnim>().setup(tileType);
     }
     else if (tileType == "decal46" || tileType == "decal47") {
       // fan particle sources
-      GameObject tileGO = (GameObject) Instantiate(GameController.instance.getTilePrefab("embedded_machine_1"));
+      GameObject tileGO = Instantiate(GameController.instance.getTilePrefab("embedded_machine_1"));
       tileGO.transform.parent = gameObject.transform;
       tileGO.transform.localPosition = new Vector3(x * 16, y*16, 5);
       tileGO.GetComponent<SimpleAnim>().setup("embedded_machine_1");
     }
     else if (tileType.StartsWith("embedded_machine")) {
-      GameObject tileGO = (GameObject) Instantiate(GameController.instance.getTilePrefab(tileType));
+      GameObject tileGO = Instantiate(GameController.instance.getTilePrefab(tileType));
       tileGO.transform.parent = gameObject.transform;
       tileGO.transform.localPosition = new Vector3(x * 16, y*16, 5);
       tileGO.GetComponent<SimpleAnim>().setup(tileType);
@@ -533,17 +533,17 @@ public class LevelController : MonoBehaviour {
       grid[x, y].cameraCentered = true;
     }
     else if (tileType == "end_platform") {
-      GameObject tileGO = (GameObject) Instantiate(GameController.instance.getTilePrefab(tileType));
+      GameObject tileGO = Instantiate(GameController.instance.getTilePrefab(tileType));
       tileGO.transform.parent = gameObject.transform;
       tileGO.transform.localPosition = new Vector3(x * 16, y*16, 5);
     }
     else if (tileType == "end_game_platform") {
-      GameObject tileGO = (GameObject) Instantiate(GameController.instance.getTilePrefab(tileType));
+      GameObject tileGO = Instantiate(GameController.instance.getTilePrefab(tileType));
       tileGO.transform.parent = gameObject.transform;
       tileGO.transform.localPosition = new Vector3(x * 16, y*16, 5);
     }
     else if (tileType == "city_skape") {
-      GameObject tileGO = (GameObject) Instantiate(GameController.instance.getTilePrefab(tileType));
+      GameObject tileGO = Instantiate(GameController.instance.getTilePrefab(tileType));
       tileGO.transform.parent = gameObject.transform;
       tileGO.transform.localPosition = new Vector3(x * 16, y*16, 11);
     }
@@ -727,7 +727,7 @@ public class LevelController : MonoBehaviour {
   /// prefab sprite.
   /// </summary>
   public GameObject createAutoTile (string name, int xT, int yT, int rotation, bool flippedX) {
-    GameObject back = (GameObject) Instantiate(GameController.instance.tile_background_pref);
+    GameObject back = Instantiate(GameController.instance.tile_background_pref);
     back.transform.parent = gameObject.transform;
     Transform sTransf = back.transform;
     Vector3 relPos = new Vector3(xT * 16,yT*16, 10);
@@ -899,27 +899,27 @@ public class LevelController : MonoBehaviour {
       // last row gets the corner pieces.
       if (j < height-1) {
         // middle
-        GameObject shadow = (GameObject) Instantiate(GameController.instance.shadows_pref[2]);
+        GameObject shadow = Instantiate(GameController.instance.shadows_pref[2]);
         shadow.transform.parent = tile.go.GetComponent<Platform>().shadowContainer.transform;
         shadow.transform.localPosition = new Vector3(8, -j * 16 - 8, 2);
         Vector3 scale = shadow.transform.localScale;
         scale.x *= -1; // flip horizontally
         shadow.transform.localScale = scale;
         
-        shadow = (GameObject) Instantiate(GameController.instance.shadows_pref[2]);
+        shadow = Instantiate(GameController.instance.shadows_pref[2]);
         shadow.transform.parent = tile.go.GetComponent<Platform>().shadowContainer.transform;
         shadow.transform.localPosition = new Vector3((width-1) * 16 + 8, -j * 16 - 8, 2);
       }
       else {
         // bottom corner
-        GameObject shadow = (GameObject) Instantiate(GameController.instance.shadows_pref[0]);
+        GameObject shadow = Instantiate(GameController.instance.shadows_pref[0]);
         shadow.transform.parent = tile.go.GetComponent<Platform>().shadowContainer.transform;
         shadow.transform.localPosition = new Vector3(8, -j * 16 - 8, 2);
         Vector3 scale = shadow.transform.localScale;
         scale.x *= -1; // flip horizontally
         shadow.transform.localScale = scale;
         
-        shadow = (GameObject) Instantiate(GameController.instance.shadows_pref[1]);
+        shadow = Instantiate(GameController.instance.shadows_pref[1]);
         shadow.transform.parent = tile.go.GetComponent<Platform>().shadowContainer.transform;
         // This piece sits one tile below the bottom corner to taper the shadow.
         shadow.transform.localPosition = new Vector3(8, -j * 16 - 16*2+8, 2);
@@ -927,18 +927,18 @@ public class LevelController : MonoBehaviour {
         scale.x *= -1; // flip horizontally
         shadow.transform.localScale = scale;
         
-        shadow = (GameObject) Instantiate(GameController.instance.shadows_pref[1]);
+        shadow = Instantiate(GameController.instance.shadows_pref[1]);
         shadow.transform.parent = tile.go.GetComponent<Platform>().shadowContainer.transform;
         shadow.transform.localPosition = new Vector3((width-1) * 16 + 8, -j * 16 - 16*2+8, 2);
         
-        shadow = (GameObject) Instantiate(GameController.instance.shadows_pref[0]);
+        shadow = Instantiate(GameController.instance.shadows_pref[0]);
         shadow.transform.parent = tile.go.GetComponent<Platform>().shadowContainer.transform;
         shadow.transform.localPosition = new Vector3((width-1) * 16 + 8, -j * 16 - 8, 2);
       }
     }
     
     // fill in middle gap
-    GameObject filler = (GameObject) Instantiate(GameController.instance.shadows_pref[4]);
+    GameObject filler = Instantiate(GameController.instance.shadows_pref[4]);
     filler.transform.parent = tile.go.GetComponent<Platform>().shadowContainer.transform;
     // The filler is centred on the group and stretched to the inner width and the full height. For
     // width 4 and height 9 it sits at (32, -72), scaled by 2 and 9.
@@ -948,7 +948,7 @@ public class LevelController : MonoBehaviour {
     s.y *= height;
     filler.transform.localScale = s;
 
-    GameObject bottom = (GameObject) Instantiate(GameController.instance.shadows_pref[3]);
+    GameObject bottom = Instantiate(GameController.instance.shadows_pref[3]);
     bottom.transform.parent = tile.go.GetComponent<Platform>().shadowContainer.transform;
     // The bottom strip sits just under the last shadow row. With height 9 it is at y -152.
     bottom.transform.localPosition = new Vector3(width * 16/2, -height*16 - 8, 2);

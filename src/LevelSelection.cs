@@ -91,15 +91,15 @@ public class LevelSelection : MonoBehaviour {
 			GameObject level = null;
 			// The selected-level prefab takes priority, even for an extreme level.
 			if (i == GlobalSettings.instance.levelSelected)
-				level = (GameObject)Instantiate(levelButtonSelected_pref);
+				level = Instantiate(levelButtonSelected_pref);
 			else if (i < 40)
-				level = (GameObject)Instantiate(levelButton_pref);
+				level = Instantiate(levelButton_pref);
 			else
-				level = (GameObject)Instantiate(levelButtonExtreme_pref);
+				level = Instantiate(levelButtonExtreme_pref);
 			
 			level.transform.parent = scroller.transform;
 			// Buttons are 68 units apart, matching the spacing passed to setLimits.
-			level.transform.localPosition = new Vector3((float)(i * 68), 0, 0);
+			level.transform.localPosition = new Vector3(i * 68, 0, 0);
 			
 			level.GetComponent<SpriteRenderer>().sortingLayerName = "UI";
 			level.GetComponent<SpriteRenderer>().sortingOrder = 1;

@@ -46,7 +46,7 @@ public class Particles : MonoBehaviour
 		{
 			for (int c = 0; c < STREET_LIGHT_COPIES; c ++)
 			{
-				GameObject go = (GameObject) Instantiate(streetLightPrefabs[i]);
+				GameObject go = Instantiate(streetLightPrefabs[i]);
 				addToPool(ref streetLights, go, i);
 			}
 		}

@@ -123,7 +123,7 @@ public class ProceduralLevelGenerator
 	public static void createNumberPlate(LevelController level, int x, int y, int index)
 	{
 		GameObject tileGO = level.grid[x, y].go;
-		GameObject plate = (GameObject) Object.Instantiate(GameController.instance.platformNumber_pref);
+		GameObject plate = Object.Instantiate(GameController.instance.platformNumber_pref);
 		plate.transform.parent = tileGO.transform;
 		plate.transform.localPosition = new Vector3(8, 24, -1);
 		plate.GetComponent<TextComponent>().setStringValue(index.ToString());

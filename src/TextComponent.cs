@@ -109,7 +109,7 @@ public class TextComponent : MonoBehaviour
 					
 				int index = indexes[v[i]].index;
 
-				GameObject digit = (GameObject)Instantiate(digitPrefab);
+				GameObject digit = Instantiate(digitPrefab);
 				digit.transform.parent = gameObject.transform;
 				digits.Add(digit);
 
