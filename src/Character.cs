@@ -406,17 +406,17 @@ public class Character : MonoBehaviour {
 
 		if (!GlobalSettings.instance.endlessMode) {
 			// Level bounds are in tiles of 16 units. Going more than 40 units below the lowest
-			// tile, or more than MAX_ANGLE units past either horizontal end, counts as out of
+			// tile, or more than 30 units past either horizontal end, counts as out of
 			// bounds.
 			if (transform.position.y - GameController.instance.level.transform.position.y < GameController.instance.level.relativeLowest*16 - 40) {
 				die(DEATH_TYPE.OUTSIDE_BOUNDARIES_OF_LEVEL);
 				return;
 			}
-			if (transform.position.x - GameController.instance.level.transform.position.x > GameController.instance.level.relativeXEnd*16 + MAX_ANGLE) {
+			if (transform.position.x - GameController.instance.level.transform.position.x > GameController.instance.level.relativeXEnd*16 + 30) {
 				die(DEATH_TYPE.OUTSIDE_BOUNDARIES_OF_LEVEL);
 				return;
 			}
-			if (transform.position.x - GameController.instance.level.transform.position.x < GameController.instance.level.relativeXStart*16 - MAX_ANGLE) {
+			if (transform.position.x - GameController.instance.level.transform.position.x < GameController.instance.level.relativeXStart*16 - 30) {
 				die(DEATH_TYPE.OUTSIDE_BOUNDARIES_OF_LEVEL);
 				return;
 			}
@@ -642,9 +642,9 @@ public class Character : MonoBehaviour {
 			}
 
 			int l = GlobalSettings.instance.levelSelected + 1;
-			// This unlocks the next level only if it is still locked and below 50. levelSelected
+			// This unlocks the next level only if it is still locked and exists. levelSelected
 			// advances only when an unlock happens.
-			if (PlayerPrefs.GetInt("level unlocked" + l) == 0 && l < 50) {
+			if (PlayerPrefs.GetInt("level unlocked" + l) == 0 && l < GlobalSettings.TOTAL_LEVELS_PLUS_EXTREME) {
 				PlayerPrefs.SetInt("level unlocked" + l, 1);
 				LevelSelection.levelUnlocking = l;
 				GlobalSettings.instance.levelSelected++;

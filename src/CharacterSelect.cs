@@ -26,12 +26,12 @@ public class CharacterSelect : MonoBehaviour
     public Sprite[] starSprites;
 
     /// <summary>
-    /// These arrays are sized 40 to match TOTAL_CHARACTERS, and Start and FixedUpdate walk all of
+    /// These arrays are sized TOTAL_CHARACTERS, and Start and FixedUpdate walk all of
     /// it, so all three must change together.
     /// </summary>
-    GameObject[] characters = new GameObject[40];
+    GameObject[] characters = new GameObject[TOTAL_CHARACTERS];
 
-    public static string[] characterNames = new string[40] {
+    public static string[] characterNames = new string[TOTAL_CHARACTERS] {
             "vim",
             "stretch",
             "kidney",
@@ -85,7 +85,7 @@ public class CharacterSelect : MonoBehaviour
     /// Costs are matched to characterNames by index, so inserting a character means inserting its
     /// cost at the same position.
     /// </summary>
-    int[] characterCost = new int[40] {
+    int[] characterCost = new int[TOTAL_CHARACTERS] {
 
         0, //vim
         20, //stretch
@@ -184,7 +184,7 @@ public class CharacterSelect : MonoBehaviour
 
         // The step of 65 must match the spacing used when placing the characters, or the selected
         // index will not line up with the character on screen.
-        scroller.setLimits(4, 4, TOTAL_CHARACTERS - 1, 65 * 1, 196, true, true);
+        scroller.setLimits(4, 4, TOTAL_CHARACTERS - 1, 65, 196, true, true);
 
         indexCharacterSelected = GlobalSettings.instance.characterSelected;
         scroller.setPosition(indexCharacterSelected, 0);

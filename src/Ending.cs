@@ -47,7 +47,7 @@ public class Ending : MonoBehaviour
 
         // calculate percentage of coins collected and characters unlocked
         int unlockedCount = 0;
-        for (int i = 0; i < 40; i++)
+        for (int i = 0; i < CharacterSelect.TOTAL_CHARACTERS; i++)
         {
             if (GlobalSettings.instance.getCharacterUnlocked(CharacterSelect.characterNames[i]))
                 unlockedCount++;
@@ -65,7 +65,7 @@ public class Ending : MonoBehaviour
         congratsText = "Congratulations!\n\nYou've collected ";
         congratsText = congratsText + totalCoinsPercentage + "% of coins,\n";
         congratsText = congratsText + "and unlocked " + unlockedCount;
-        congratsText = congratsText + " out of " + 40.ToString() + "\ncharacters.";
+        congratsText = congratsText + " out of " + CharacterSelect.TOTAL_CHARACTERS.ToString() + "\ncharacters.";
         congrats.text = congratsText;
 
         SoundManager.instance.playMusic("gopogo_title", 1f, 0f);

@@ -135,13 +135,12 @@ public class FallingPlatform : Platform
 		railings.Add(railing);
 		
 		railing = Instantiate(GameController.instance.getTilePrefab("falling_railing_right"));
-		// NORMAL_COLLAPSING_TIME is 16, the pixel width of a tile, so this puts the right rail 32
-		// px in from the far end.
-		railing.transform.position = transform.position + new Vector3((NORMAL_COLLAPSING_TIME * width) - 32, 64, 0.2f);
+		// Tiles are 16 px wide, so this puts the right rail 32 px in from the far end.
+		railing.transform.position = transform.position + new Vector3((16 * width) - 32, 64, 0.2f);
 		railing.transform.parent = transform;
 		
 		railing = Instantiate(GameController.instance.getTilePrefab("falling_railing_right2"));
-		railing.transform.position = transform.position + new Vector3((NORMAL_COLLAPSING_TIME * width) - 32, 64, 0.2f);
+		railing.transform.position = transform.position + new Vector3((16 * width) - 32, 64, 0.2f);
 		railing.transform.parent = transform;
 		scale = railing.transform.localScale;
 		scale.y = 25;

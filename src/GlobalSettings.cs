@@ -138,7 +138,7 @@ public class GlobalSettings : MonoBehaviour {
 	public int getTotalCharactersUnlocked ()
 	{
 		int totalUnlocked = 0;
-		for (int i = 0; i < TOTAL_LEVELS; i++) {
+		for (int i = 0; i < CharacterSelect.TOTAL_CHARACTERS; i++) {
 			if (getCharacterUnlocked (CharacterSelect.characterNames [i])) {
 				totalUnlocked++;
 			}

@@ -82,17 +82,17 @@ public class LevelSelection : MonoBehaviour {
 		googlePlayButton.transform.localPosition = cogButton.transform.localPosition + new Vector3(-50.0f, 0, 0);
 		
 		// generate level selection buttons
-		int levelButtons = 40;
+		int levelButtons = GlobalSettings.TOTAL_LEVELS;
 		// The ten extreme levels, 40 to 49, only get buttons once level 40 is unlocked.
-		if (GlobalSettings.instance.getLevelUnlocked(40))
-			levelButtons = 50;
+		if (GlobalSettings.instance.getLevelUnlocked(GlobalSettings.TOTAL_LEVELS))
+			levelButtons = GlobalSettings.TOTAL_LEVELS_PLUS_EXTREME;
 		for (int i = 0; i < levelButtons; i++)
 		{
 			GameObject level = null;
 			// The selected-level prefab takes priority, even for an extreme level.
 			if (i == GlobalSettings.instance.levelSelected)
 				level = Instantiate(levelButtonSelected_pref);
-			else if (i < 40)
+			else if (i < GlobalSettings.TOTAL_LEVELS)
 				level = Instantiate(levelButton_pref);
 			else
 				level = Instantiate(levelButtonExtreme_pref);
@@ -115,7 +115,7 @@ public class LevelSelection : MonoBehaviour {
 				// if this is an extreme level or not
 				if (childObject.tag == "extreme")
 				{
-					if (i < 40)
+					if (i < GlobalSettings.TOTAL_LEVELS)
 					{
 						childObject.SetActive(false);
 					}
