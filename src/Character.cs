@@ -160,9 +160,8 @@ public class Character : MonoBehaviour {
 			}
 		}
 
-		float limitYVelocity = body.velocity.y;
 		// Falling speed is capped at 400 downward.
-		if (limitYVelocity < -400) {
+		if (body.velocity.y < -400) {
 			body.velocity = new Vector2(body.velocity.x, -400);
 		}
 	}
@@ -533,8 +532,7 @@ public class Character : MonoBehaviour {
 			deadTimer = 1;
 
 			// Clearing every constraint lets the body tumble freely while it falls.
-			RigidbodyConstraints2D c = 0;
-			body.constraints = c;
+			body.constraints = RigidbodyConstraints2D.None;
 
 			Vector3 charScale = transform.localScale;
 			charScale.x = 1f;
@@ -675,7 +673,7 @@ public class Character : MonoBehaviour {
 		movingPlatform = null;
 		conveyorPlatform = null;
 
-		bool ignorePlatformElementDangerSign = false;
+		bool onMovingPlatform = false;
 
 		if (col.gameObject.GetComponent<Platform>() != null) {
 			Tile t = col.gameObject.GetComponent<Platform>().getTile();
@@ -698,7 +696,7 @@ public class Character : MonoBehaviour {
 
 				movingPlatform = col.gameObject.GetComponent<MovingPlatform>();
 				if (movingPlatform != null) {
-					ignorePlatformElementDangerSign = true;
+					onMovingPlatform = true;
 				}
 				conveyorPlatform = col.gameObject.GetComponent<ConveyorPlatform>();
 			}
@@ -737,9 +735,9 @@ public class Character : MonoBehaviour {
 				tolerance = 14f;
 			}
 			if (tip.transform.position.y < (yvalue - tolerance)) {
-				bool ignoreDangerSignBecauseCloudsInApproaching = ignorePlatformElementDangerSign || (col.gameObject.GetComponent<PlatformElement>() != null && col.gameObject.GetComponent<PlatformElement>().hasCloudBehaviour());
+				bool ignoreSideHit = onMovingPlatform || (col.gameObject.GetComponent<PlatformElement>() != null && col.gameObject.GetComponent<PlatformElement>().hasCloudBehaviour());
 
-				if (!ignoreDangerSignBecauseCloudsInApproaching) {
+				if (!ignoreSideHit) {
 					deathImpact = col.contacts[0].point;
 					Debug.Log("death impact");
 					die(DEATH_TYPE.HIT_SIDE_OF_PLATFORM);
@@ -835,9 +833,7 @@ public class Character : MonoBehaviour {
 	/// The angle is absolute, not added to the current rotation.
 	/// </summary>
 	void rotateAroundPoint(float angle, bool aroundCenter=true) {
-		Quaternion q;
-		q = Quaternion.Euler(new Vector3(0, 0, angle));
-		transform.rotation = q;
+		transform.rotation = Quaternion.Euler(new Vector3(0, 0, angle));
 		if (!aroundCenter) {
 			Vector3 offset = tipLockedPosition - tip.transform.position;
 			transform.position += offset;

@@ -44,9 +44,9 @@ public class CharacterProp : PlatformElement
 				// Flips the prop to face the player when the player landed to its right.
 				if (GameController.instance.character.transform.position.x > transform.position.x)
 				{
-					Vector3 posi = transform.localScale;
-					posi.x = -1;
-					transform.localScale = posi;
+					Vector3 scale = transform.localScale;
+					scale.x = -1;
+					transform.localScale = scale;
 				}
 			}
 		}

@@ -27,16 +27,16 @@ public class DangerSign : MonoBehaviour
 	public void showIfNeeded(Platform previousPlatform)
 	{
 		// Looks at the tile group after the one the player is on.
-		int indexTGPlayerOn = GameController.instance.character.indexTileGroup + 1;
+		int nextGroupIndex = GameController.instance.character.indexTileGroup + 1;
 		
 		// No next group: past the last group, so the sign is hidden.
-		if (indexTGPlayerOn >= GameController.instance.tileGroups.Count)
+		if (nextGroupIndex >= GameController.instance.tileGroups.Count)
 		{
 			fadeOut();
 			return;
 		}
 		
-		Tile currTile = GameController.instance.tileGroups[indexTGPlayerOn];
+		Tile currTile = GameController.instance.tileGroups[nextGroupIndex];
 		platformEnemyisOn = currTile.firstTileInGroup.go.GetComponent<Platform>();
 		
 		

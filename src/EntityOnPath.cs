@@ -47,8 +47,7 @@ public class EntityOnPath : Platform
 		
 		for (int i = 0; i < objRefPath.Count; i++)
 		{
-			Vector2 temp = new Vector2(objRefPath[i].x + offset.x, objRefPath[i].y + offset.y);
-			pathPoints.Add(temp);
+			pathPoints.Add(new Vector2(objRefPath[i].x + offset.x, objRefPath[i].y + offset.y));
 		}
 		
 		loop = objRef.loop;
@@ -112,8 +111,7 @@ public class EntityOnPath : Platform
 					
 					// Snaps exactly onto the point before picking the next one, so small errors
 					// never add up.
-					Vector3 posiTemp = new Vector3(pathPoints[currentPoint].x * 16, pathPoints[currentPoint].y * 16, transform.position.z) + new Vector3(-offsetX * 16, -offsetY * 16, 0);
-					transform.localPosition = posiTemp;
+					transform.localPosition = new Vector3(pathPoints[currentPoint].x * 16, pathPoints[currentPoint].y * 16, transform.position.z) + new Vector3(-offsetX * 16, -offsetY * 16, 0);
 					
 					findNextPoint();
 				}

@@ -126,8 +126,7 @@ public class FlyingEnemy : EntityOnPath
         else
         {
             sr.sprite = flyingSprites[timer % 15];
-            float offsetY = 0;
-            transform.position = new Vector3(transform.position.x, startPosY + offsetY, transform.position.z);
+            transform.position = new Vector3(transform.position.x, startPosY, transform.position.z);
         }
 
         timer++;

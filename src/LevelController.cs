@@ -128,15 +128,11 @@ public class LevelController : MonoBehaviour {
       string filePath = Application.dataPath + "/../"; // WeekendProject directory
       
       filePath += "levels\\test.xml";
-      string a = File.ReadAllText(filePath);
-      xmlDoc.LoadXml(a);
+      xmlDoc.LoadXml(File.ReadAllText(filePath));
     }
     else {
-      string template = name;
-      string prefix = "levels/";
-      
-      TextAsset b = (TextAsset)Resources.Load(prefix + template, typeof(TextAsset));
-      xmlDoc.LoadXml(b.text);
+      TextAsset levelFile = (TextAsset)Resources.Load("levels/" + name, typeof(TextAsset));
+      xmlDoc.LoadXml(levelFile.text);
     }
     
     XmlNodeList levelNode = xmlDoc.GetElementsByTagName("level");
@@ -271,10 +267,9 @@ public class LevelController : MonoBehaviour {
              tileType == "metal_tile_middle" ||
              tileType == "metal_tile_right") {
       // metal tile can be made of one or two tiles, detect them later
-      GameObject tileGO = null;
       Tile.TYPE type = Tile.TYPE.NORMAL;
         
-      tileGO = Instantiate(GameController.instance.getTilePrefab(tileType));
+      GameObject tileGO = Instantiate(GameController.instance.getTilePrefab(tileType));
       tileGO.transform.parent = gameObject.transform;
       tileGO.transform.localPosition = new Vector3(x * 16, y*16, 0);
         
@@ -729,29 +724,25 @@ public class LevelController : MonoBehaviour {
   public GameObject createAutoTile (string name, int xT, int yT, int rotation, bool flippedX) {
     GameObject back = Instantiate(GameController.instance.tile_background_pref);
     back.transform.parent = gameObject.transform;
-    Transform sTransf = back.transform;
     Vector3 relPos = new Vector3(xT * 16,yT*16, 10);
     back.transform.position = relPos;
-    sTransf.localPosition = relPos;
+    back.transform.localPosition = relPos;
     
     SpriteRenderer sRend = back.GetComponent<SpriteRenderer>();
     // cracks
     if (name.StartsWith("crack")) {
-      string rp1 = name.Remove(0, 5);
-      int rp2 = int.Parse(rp1);
-      sRend.sprite = GameController.instance.backgroundCrackSprites[rp2 - 1];
+      int spriteNumber = int.Parse(name.Remove(0, 5));
+      sRend.sprite = GameController.instance.backgroundCrackSprites[spriteNumber - 1];
     }
     // decals
     else if (name.StartsWith("decal")) {
-      string rp1 = name.Remove(0, 5);
-      int rp2 = int.Parse(rp1);
-      sRend.sprite = GameController.instance.backgroundDecalSprites[rp2 - 1];
+      int spriteNumber = int.Parse(name.Remove(0, 5));
+      sRend.sprite = GameController.instance.backgroundDecalSprites[spriteNumber - 1];
     }
     // decoration
     else if (name.StartsWith("decoration")) {
-      string rp1 = name.Remove(0, 10);
-      int rp2 = int.Parse(rp1);
-      sRend.sprite = GameController.instance.backgroundDecoSprites[rp2 - 1];
+      int spriteNumber = int.Parse(name.Remove(0, 10));
+      sRend.sprite = GameController.instance.backgroundDecoSprites[spriteNumber - 1];
     }
         
     // Rotation and flip are applied before translate, which corrects the position for both.

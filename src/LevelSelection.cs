@@ -68,9 +68,9 @@ public class LevelSelection : MonoBehaviour {
 		if (GlobalSettings.instance == null)
 		{
 			// generate one on the fly
-			GameObject light = new GameObject();
-			light.AddComponent<GlobalSettings>();
-			light.GetComponent<GlobalSettings>().init();
+			GameObject go = new GameObject();
+			go.AddComponent<GlobalSettings>();
+			go.GetComponent<GlobalSettings>().init();
 		}
 		
 		// re-position cog, remove ads and ralnozo buttons

@@ -94,8 +94,7 @@ public class SteamGenerator : MonoBehaviour {
 
 
   void OnTriggerEnter2D(Collider2D other) {
-    Character c = GameController.instance.character;
-    c.die(Character.DEATH_TYPE.GENERIC);
+    GameController.instance.character.die(Character.DEATH_TYPE.GENERIC);
     
   }
 }

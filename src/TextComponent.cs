@@ -189,7 +189,7 @@ public class TextComponent : MonoBehaviour
 	{
 		for(int i=0; i<digits.Count; i++)
 		{
-			digits[i].gameObject.SetActive(v);
+			digits[i].SetActive(v);
 		}
 	}
 

@@ -60,13 +60,13 @@ public class TitleScreen : MonoBehaviour
         copyright.transform.position = new Vector3(0, -CameraScaleController.instance.cameraZoomNormalSize + 9, -1);
 
         sprites = new Sprite[44];
-        string zer = string.Empty;
+        string leadingZero = string.Empty;
         for (int i = 0; i < 44; i++)
         {
-            zer = string.Empty;
+            leadingZero = string.Empty;
             // Frame file names use two digits, so 5 loads "title_screen_05".
-            if (i < 10) zer = "0";
-            sprites[i] = Resources.Load("title screen frames/title_screen_" + zer + i, typeof(Sprite)) as Sprite;
+            if (i < 10) leadingZero = "0";
+            sprites[i] = Resources.Load("title screen frames/title_screen_" + leadingZero + i, typeof(Sprite)) as Sprite;
         }
 
         SoundManager.instance.playMusic("gopogo_title");

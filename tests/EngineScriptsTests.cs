@@ -1,4 +1,4 @@
-// The first commit's own scripts running on the engine stand-in.
+// SoundManager, GlobalSettings and TextComponent running on the engine stand-in.
 using System.Linq;
 using UnityEngine;
 using Xunit;

@@ -1,5 +1,5 @@
 // Stand-in for the engine's object model: Object (with the engine's null rule), GameObject,
-// Component, Behaviour, MonoBehaviour and Transform. Plain, but working: every job runs on it.
+// Component, Behaviour, MonoBehaviour and Transform. Plain, but working: the game's scripts run on it.
 using System;
 using System.Collections;
 using System.Collections.Generic;

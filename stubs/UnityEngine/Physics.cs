@@ -215,10 +215,10 @@ namespace UnityEngine
                     if (crossing)
                     {
                         float otherAxis = axis == 0 ? Math.Min(amax.y - bmin.y, bmax.y - amin.y) : Math.Min(amax.x - bmin.x, bmax.x - amin.x);
-                        float own1 = Math.Min(up, -down);
-                        if (otherAxis < own1 && delta == 0) continue;
+                        float thisAxis = Math.Min(up, -down);
+                        if (otherAxis < thisAxis && delta == 0) continue;
                         p = delta > 0 ? down : (delta < 0 ? up : (up < -down ? up : down));
-                        if (Math.Abs(p) > Math.Abs(delta) + skin && delta != 0 && otherAxis < own1) continue;
+                        if (Math.Abs(p) > Math.Abs(delta) + skin && delta != 0 && otherAxis < thisAxis) continue;
                     }
                     else if (axis == 0 ? !(amax.y > bmin.y && amin.y < bmax.y) : !(amax.x > bmin.x && amin.x < bmax.x)) continue;
                     now.Add(new KeyValuePair<Collider2D, Collider2D>(a, b));
