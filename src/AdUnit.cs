@@ -44,6 +44,7 @@ public class AdUnit : MonoBehaviour {
         if ( www != null && www.error == null)
         {
             image = www.texture;
+            GetComponent<Renderer>().material.mainTexture = image;
         }
     }
 }

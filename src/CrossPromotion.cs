@@ -28,12 +28,6 @@ public class CrossPromotion : MonoBehaviour
 		
 		foreach (AdUnit unit in adUnits)
 		{
-			// A unit shows its image once the download has arrived.
-			if (unit.image != null)
-			{
-				unit.GetComponent<Renderer>().material.mainTexture = unit.image;
-			}
-			
 			if (unit.GetComponent<SimpleButton>().isPressed())
 			{
 				Application.OpenURL(unit.url);
